@@ -1,0 +1,120 @@
+using BrariZo.Controls.Windows;
+using System.ComponentModel;
+using AlvoNor.Helpers;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using System.Windows;
+using AlvoNor.Interfaces;
+using L8P8Controls.Services;
+using L8P8Controls.Storage.GoogleDrive;
+using BrariZo.Helpers;
+using Microsoft.Extensions.Logging;
+using Sentry;
+using System.Windows.Controls;
+using FileSystemWatcher = System.IO.FileSystemWatcher;
+using RoutedEventArgs = System.Windows.RoutedEventArgs;
+using Button = System.Windows.Controls.Button;
+using MessageBox = System.Windows.MessageBox;
+using System.Windows.Interop;
+using L8P8Controls.Services.Notifications;
+using MessageBoxImage = System.Windows.MessageBoxImage;
+
+namespace AlvoNor;
+
+#region MainWindow
+
+public partial class MainWindow : Window, IL8P8Window
+{
+    public MainWindow()
+    {
+        InitializeComponent();
+        this.InitializeUpdater();
+    }
+
+    protected override void OnClosing(CancelEventArgs e)
+    {
+        base.OnClosing(e);
+    }
+
+    #region Window Commands
+
+    private void MinimizeButtonClick(object sender, RoutedEventArgs e)
+    {
+        WindowState = WindowState.Minimized;
+    }
+
+    private void MaximizeButtonClick(object sender, RoutedEventArgs e)
+    {
+        if(WindowState == WindowState.Maximized)
+        {
+            WindowState = WindowState.Normal;
+        } else
+        {
+            WindowState = WindowState.Maximized;
+        }
+    }
+
+    /// <summary>
+    /// Shutdown closes the windows, so _MainWindow_Closing still runs its close check from here.
+    /// </summary>
+    private void CloseButtonClick(object sender, RoutedEventArgs e)
+    {
+        Application.Current.Shutdown();
+    }
+
+    private void _MainWindow_Closing(object sender, CancelEventArgs e)
+    {
+        try
+        {
+            // CheckAndCloseApp may set e.Cancel to keep the window open; shutdown only follows if
+            // it did not cancel and the close was not started from code.
+            App.CheckAndCloseApp(e);
+            if (!e.Cancel && !App.ClosingFromCode)
+            {
+                Application.Current?.Shutdown();
+            }
+        }
+        catch
+        {
+            Application.Current?.Shutdown();
+        }
+    }
+
+
+    #endregion
+
+}
+#endregion
+
+#region SetupWindow
+public partial class SetupWindow : Window, IL8P8Window
+{
+    public SetupWindow()
+    {
+        InitializeComponent();
+        this.InitializeUpdater();
+    }
+
+    private void TitleIconClick(object sender, RoutedEventArgs e)
+    {
+        // Offset 12 from the window's top-left corner, in WPF units, so the menu opens by the
+        // title icon.
+        System.Windows.Point locationFromScreen = new System.Windows.Point(this.Left + 12, this.Top + 12);
+        SystemCommands.ShowSystemMenu(this, locationFromScreen);
+    }
+
+    private void _SetupWindow_Closing(object sender, CancelEventArgs e)
+    {
+        // Closing the setup window by the user quits the app; a close started from code leaves it
+        // running.
+        if (!App.ClosingFromCode)
+        {
+            Application.Current?.Shutdown();
+        }
+
+        // Cleared on every close, including one started from code.
+        App.CurrentWindow = null;
+    }
+}
+#endregion

@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace AlvoNor.Views.ModalViews;
+
+public partial class ForceLockModal : UserControl
+{
+    /// <summary>
+    /// InitializeComponent must run before modal is touched; until then it is null.
+    /// </summary>
+    public ForceLockModal()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,76 @@
+using System;
+using System.Management;
+using System.Security.Principal;
+
+namespace BrariZo.Device
+{
+    public static class DeviceInfoManager
+    {
+        public static string GetManufacturer()
+        {
+            using (var searcher = new ManagementObjectSearcher(new SelectQuery("SELECT * FROM Win32_BIOS")))
+            {
+                foreach (ManagementObject queryObj in searcher.Get())
+                {
+                    queryObj.Get();
+
+                    return queryObj["Manufacturer"].ToString();
+                }
+            }
+
+            return string.Empty;
+        }
+
+        public static string GetDeviceVersion()
+        {
+            using (var searcher = new ManagementObjectSearcher(new SelectQuery("SELECT * FROM Win32_BIOS")))
+            {
+                foreach (ManagementObject queryObj in searcher.Get())
+                {
+                    queryObj.Get();
+
+                    return queryObj["Version"].ToString();
+                }
+            }
+
+            return string.Empty;
+
+        }
+
+        public static string GetDeviceModel()
+        {
+            using (var searcher = new ManagementObjectSearcher(new SelectQuery("SELECT * FROM Win32_ComputerSystem")))
+            {
+                foreach (ManagementObject queryObj in searcher.Get())
+                {
+                    queryObj.Get();
+
+                    return queryObj["Model"].ToString();
+                }
+            }
+
+            return string.Empty;
+
+        }
+
+        public static string GetDeviceName()
+        {
+            return WindowsIdentity.GetCurrent().Name;
+        }
+
+        public static string GetDeviceId()
+        {
+            var mbs = new ManagementObjectSearcher("Select * From Win32_ComputerSystemProduct");
+            ManagementObjectCollection mbsList = mbs.Get();
+
+            string id = "";
+            foreach (ManagementObject mo in mbsList)
+            {
+                id = mo.GetPropertyValue("UUID").ToString();
+                break;
+            }
+
+            return id;
+        }
+    }
+}

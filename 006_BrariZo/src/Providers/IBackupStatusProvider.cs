@@ -1,0 +1,7 @@
+namespace BrariZo.Providers
+{
+    public interface IBackupStatusProvider
+    {
+        bool GetBackupStatus();
+    }
+}

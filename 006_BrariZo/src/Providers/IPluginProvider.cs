@@ -1,0 +1,8 @@
+namespace BrariZo.Providers
+{
+    public interface IPluginProvider<T>
+    {
+        T InitializePlugin(string name = "GoogleDrive");
+        void DisablePlugin();
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrariZo.Services
+{
+    public interface IClientMessage
+    {
+        byte[] Message { get; init; }
+    }
+}

@@ -1,0 +1,11 @@
+using BrariZo.Models;
+using System.Threading.Tasks;
+
+namespace BrariZo.Services
+{
+    public interface IExternalPairingService
+    {
+        Task<bool> RemoveClientIfExists();
+        PairingClient GetRequiredClientOrDefault();
+    }
+}

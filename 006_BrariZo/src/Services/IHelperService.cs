@@ -1,0 +1,7 @@
+namespace BrariZo.Services
+{
+    public interface IHelperService
+    {
+        string GetExportPath();
+    }
+}

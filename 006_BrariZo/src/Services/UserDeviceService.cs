@@ -1,0 +1,90 @@
+using System;
+using System.Threading.Tasks;
+using BrariZo.Models;
+using BrariZo.Trust;
+using BrariZo.WebServices;
+using BrariZo.Device;
+using BrariZo.Models.UserDeviceResponseModels;
+
+namespace BrariZo.Services;
+
+public class UserDeviceService : IUserDeviceService
+{
+    public event Action<bool>? UpdatingUserDevicesStarted;
+    private readonly System.Net.Http.HttpClient _httpClient;
+    private readonly ICredentialService _credentialService;
+
+    public UserDeviceService(System.Net.Http.HttpClient httpClient, ICredentialService credentialService)
+    {
+        _httpClient = httpClient;
+        _credentialService = credentialService;
+    }
+
+    /// <summary>
+    /// The id is created once and then reused. A stored value that is not a valid GUID makes
+    /// Guid.Parse throw FormatException.
+    /// </summary>
+    public Guid GetOrCreateDeviceId()
+    {
+
+        var deviceId = _credentialService.GetCredential("PELDAZO/deviceId");
+        Guid guid;
+        if (deviceId == null)
+        {
+            guid = Guid.NewGuid();
+            deviceId = guid.ToString();
+            _credentialService.SetCredential("PELDAZO/deviceId", deviceId);
+        }
+        else
+        {
+            guid = Guid.Parse(deviceId);
+        }
+        return guid;
+    }
+
+    public async Task AddUserDevice(UserDeviceModel userDeviceRequest)
+    {
+        await _httpClient.PostRequest("/api/mysafe/devices", userDeviceRequest);
+    }
+
+    public async Task<UserDeviceListModel> GetUserDevices()
+    {
+        return await _httpClient.GetRequest<UserDeviceListModel>("/api/mysafe/devices");
+    }
+
+    public async Task RemoveUserDevice(Guid deviceId)
+    {
+        await _httpClient.DeleteRequest($"/api/mysafe/devices/{deviceId}");
+    }
+
+    public async Task UpdateUserDevice(UserDeviceModel userDeviceRequest, Guid deviceId)
+    {
+        await _httpClient.PutRequest($"/api/mysafe/devices/{deviceId}", userDeviceRequest);
+    }
+
+    /// <summary>
+    /// Targets this machine's own device record.
+    /// </summary>
+    public async Task UpdateUserDeviceCloudEmail(string email)
+    {
+        await UpdateUserDeviceCloudEmail(email, GetOrCreateDeviceId());
+    }
+
+    /// <summary>
+    /// The body always carries this machine's id and name, even when deviceId points to another
+    /// device. Only the URL uses deviceId.
+    /// </summary>
+    public async Task UpdateUserDeviceCloudEmail(string email, Guid deviceId)
+    {
+        var userDeviceRequest = new UserDeviceModel { Id = GetOrCreateDeviceId(), Name = DeviceInfoManager.GetDeviceName(), CloudEmail = email };
+        await UpdateUserDevice(userDeviceRequest, deviceId);
+    }
+
+    /// <summary>
+    /// Only raises the event so listeners can show or hide progress; no request is made here.
+    /// </summary>
+    public void SetUpdatingDeviceListState(bool updating)
+    {
+        UpdatingUserDevicesStarted?.Invoke(updating);
+    }
+}
