@@ -12,6 +12,11 @@ namespace CloudStoragePlugin
 {
     public class CredentialManager
     {
+        /// <summary>
+        /// The signed-in MySafe user's id, set by UserService once the user is known.
+        /// </summary>
+        public static string? UserId { get; set; }
+
         [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         private static extern bool CredWrite([In] ref CREDENTIAL userCredential, [In] uint flags);
 
@@ -242,5 +247,6 @@ namespace CloudStoragePlugin
         public void Logout();
         public Task<string?> GetRemoteIdByName(string name);
         public void CancelAuthentication();
+        public bool GetPluginEnabledState();
     }
 }

@@ -19,6 +19,10 @@ namespace BrariZo.Services
             _compressionService = compressionService;
         }
 
+        public CredentialService() : this(new CompressionService())
+        {
+        }
+
         /// <summary>
         /// Unlike GetCredential, this returns null when the stored value is not in compressed form.
         /// </summary>

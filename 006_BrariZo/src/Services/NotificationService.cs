@@ -44,7 +44,7 @@ public class NotificationService : INotificationService
 
     public NotificationModel Info(string message)
     {
-        return Notify(message, Type.Info);
+        return Notify(message, Type.Information);
     }
 
     public NotificationModel Warning(string message)

@@ -7,12 +7,13 @@ using System.Text.Json;
 using CloudStoragePlugin;
 using Domain.Exceptions;
 using Domain.Models;
-using Exceptions;
+using BrariZo.Exceptions;
 using L8P8Data.Models;
 using L8P8Data.Repositories;
 using BrariZo.Crypto;
 using BrariZo.Factories;
 using BrariZo.Handlers;
+using BrariZo.Models;
 using BrariZo.Models.ResponseModels;
 using BrariZo.Utils;
 using Microsoft.EntityFrameworkCore;
@@ -232,7 +233,7 @@ public class SecureFolderService : ISecureFolderService
 
             // Cancellation is only checked once the whole file has been processed, so a cancelled
             // file is fully encrypted and then deleted.
-            if (progress.GetProgressState() == ProgressState.Cancelled)
+            if (progress.GetProgressState() == ProgressState.Canceled)
             {
                 File.Delete(filePath);
                 throw new OperationCanceledException();

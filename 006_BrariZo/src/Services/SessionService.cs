@@ -1,7 +1,6 @@
 using BrariZo.Crypto;
 using BrariZo.Device;
 using BrariZo.Models;
-using Models.dtos;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 using System.Text;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using BrariZo.Models;
-using BrariZo.Trust;
 using BrariZo.WebServices;
 using BrariZo.Device;
 using BrariZo.Models.UserDeviceResponseModels;

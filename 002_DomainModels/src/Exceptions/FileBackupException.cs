@@ -1,0 +1,9 @@
+namespace Domain.Exceptions
+{
+    /// <summary>
+    /// A file that could not be backed up.
+    /// </summary>
+    public class FileBackupException : Exception
+    {
+    }
+}

@@ -1,0 +1,5 @@
+namespace L8P8Data.Models;
+
+public class QueuedFolder : QueuedItem
+{
+}

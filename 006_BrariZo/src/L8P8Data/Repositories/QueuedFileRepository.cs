@@ -1,0 +1,51 @@
+using L8P8Data.Models;
+
+namespace L8P8Data.Repositories;
+
+public class QueuedFileRepository : IQueuedFileRepository
+{
+    private readonly L8P8DataContext _context;
+
+    public QueuedFileRepository(L8P8DataContext context)
+    {
+        _context = context;
+    }
+
+    /// <summary>
+    /// Each row gets a new Id; Length is the source file's size, which GenerateUploadQueue sums.
+    /// </summary>
+    public async Task<QueuedFile> Add(string name, string fullName, Guid? parentId, Guid transactionId)
+    {
+        var queuedFile = new QueuedFile
+        {
+            Id = Guid.NewGuid(),
+            Name = name,
+            FullName = fullName,
+            ParentId = parentId,
+            TransactionId = transactionId,
+            Length = new FileInfo(fullName).Length
+        };
+        await _context.QueuedFiles.AddAsync(queuedFile);
+        return queuedFile;
+    }
+
+    public void Delete(QueuedFile queuedFile)
+    {
+        _context.QueuedFiles.Remove(queuedFile);
+    }
+
+    public void RemoveAll()
+    {
+        _context.QueuedFiles.RemoveRange(_context.QueuedFiles);
+    }
+
+    public void SaveChanges()
+    {
+        _context.SaveChanges();
+    }
+
+    public IQueryable<QueuedFile> GetAll()
+    {
+        return _context.QueuedFiles;
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrariZo.Models.ResponseModels
+{
+    public class ResponseModel
+    {
+        public string Type { get; set; }
+    }
+}

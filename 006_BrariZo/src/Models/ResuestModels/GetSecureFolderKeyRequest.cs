@@ -1,0 +1,6 @@
+namespace BrariZo.Models.ResuestModels
+{
+    public class GetSecureFolderKeyRequest : RequestModel
+    {
+    }
+}

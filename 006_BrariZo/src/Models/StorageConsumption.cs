@@ -1,0 +1,8 @@
+namespace BrariZo.Models
+{
+    public class StorageConsumption
+    {
+        public long Size { get; set; }
+        public long Capacity { get; set; }
+    }
+}

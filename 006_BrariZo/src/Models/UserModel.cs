@@ -1,0 +1,7 @@
+namespace BrariZo.Models
+{
+    public class UserModel
+    {
+        public Guid Id { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrariZo.WebServices.ResponseModels
+{
+    public class PairingResponse
+    {
+        public string PairingPayload { get; set; }
+        public string AuthenticationToken { get; set; }
+    }
+}

@@ -1,0 +1,257 @@
+using System.Net;
+using System.Text;
+using BrariZo.Exceptions;
+using BrariZo.Factories;
+using BrariZo.Handlers;
+using BrariZo.Models;
+using BrariZo.Plugins;
+using BrariZo.Providers;
+using BrariZo.Services;
+using CloudStoragePlugin;
+using Domain.Models;
+using L8P8Data;
+using L8P8Data.Repositories;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace MySafe.Tests;
+
+/// <summary>
+/// The secure-folder jobs through SecureFolderService as the app joins it, with backup off and the
+/// phone's key passed in directly.
+/// </summary>
+public class SecureFolderTests : IDisposable
+{
+    private readonly string _dir = Directory.CreateTempSubdirectory("securefolder").FullName;
+    private readonly byte[] _key = Enumerable.Range(1, 32).Select(i => (byte)i).ToArray();
+    private readonly ServiceProvider _services;
+    private readonly SecureFolderService _service;
+
+    public SecureFolderTests()
+    {
+        _services = BuildServices(Path.Combine(_dir, "queue.db"));
+        _service = NewService(_services);
+        _service.GetStorageConsumptionAsync().Wait();
+        Directory.CreateDirectory(_services.GetRequiredService<IFileService>().GetStorePath());
+    }
+
+    public void Dispose() => _services.Dispose();
+
+    [Fact]
+    public async Task ArchiveFile_EncryptsIntoStore_AndUnArchiveFile_GivesTheSameBytesBack()
+    {
+        var content = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("secret text ", 2000)));
+        var source = WriteSource("notes.txt", content);
+
+        var item = await _service.ArchiveFile(Item(source), new Progress(), _key);
+
+        var archive = _services.GetRequiredService<IFileService>().GetArchivedItemUrl(item);
+        Assert.Equal("notes.txt", item.Name);
+        Assert.Equal(new FileInfo(archive).Length, item.Size);
+        Assert.NotNull(item.CRC);
+        Assert.DoesNotContain("secret text", Encoding.UTF8.GetString(File.ReadAllBytes(archive)));
+        Assert.False(_service.HasAnyQueuedItem());
+
+        var exported = await _service.UnArchiveFile(item, _key, Directory.CreateTempSubdirectory().FullName);
+        Assert.Equal(content, File.ReadAllBytes(exported));
+    }
+
+    [Fact]
+    public async Task UnArchiveFile_DetectsATamperedArchive()
+    {
+        var item = await _service.ArchiveFile(Item(WriteSource("a.bin", new byte[5000])), new Progress(), _key);
+        var archive = _services.GetRequiredService<IFileService>().GetArchivedItemUrl(item);
+        var bytes = File.ReadAllBytes(archive);
+        bytes[10] ^= 0xFF;
+        File.WriteAllBytes(archive, bytes);
+
+        await Assert.ThrowsAsync<BrokenFileException>(() => _service.UnArchiveFile(item, _key, _dir));
+    }
+
+    [Fact]
+    public async Task ArchiveFile_OverTheQuota_RemovesTheArchive()
+    {
+        var source = WriteSource("big.bin", RandomBytes(Capacity + 1));
+
+        await Assert.ThrowsAsync<Domain.Exceptions.StorageOutOfSpaceException>(() => _service.ArchiveFile(Item(source), new Progress(), _key));
+        Assert.Empty(Directory.GetFiles(_services.GetRequiredService<IFileService>().GetStorePath()));
+    }
+
+    [Fact]
+    public async Task FolderTree_IsQueuedInTheDatabase_ThenArchived()
+    {
+        var tree = Directory.CreateDirectory(Path.Combine(_dir, "tree"));
+        File.WriteAllText(Path.Combine(tree.FullName, "top.txt"), "top");
+        File.WriteAllText(Path.Combine(tree.CreateSubdirectory("sub").FullName, "deep.txt"), "deep");
+
+        var (folders, files, length) = await _service.GenerateUploadQueue(Item(tree.FullName), _key, Guid.NewGuid(), null);
+
+        Assert.Equal(2, folders.Count);
+        Assert.Equal(7, length);
+        // The queue survives a restart: a new service over the same database sees it.
+        using (var restarted = BuildServices(Path.Combine(_dir, "queue.db")))
+        {
+            var other = NewService(restarted);
+            Assert.True(other.HasAnyQueuedItem());
+            Assert.Equal(new[] { "deep.txt", "sub", "top.txt", "tree" }, other.GetQueuedItems().Select(i => i.Name).OrderBy(n => n));
+        }
+
+        var folderItems = _service.ArchiveFolders(folders);
+        var root = folderItems.Single(f => f.Name == "tree");
+        var sub = folderItems.Single(f => f.Name == "sub");
+        var fileItems = new List<SecureFolderItem>();
+        await foreach (var item in _service.ArchiveFiles(files, new Progress(), _key))
+            fileItems.Add(item);
+
+        Assert.Equal(sub.Id, fileItems.Single(f => f.Name == "deep.txt").RootFolderId);
+        Assert.Equal(root.Id, fileItems.Single(f => f.Name == "top.txt").RootFolderId);
+        Assert.Equal(root.Id, sub.RootFolderId);
+        Assert.False(_service.HasAnyQueuedItem());
+    }
+
+    [Fact]
+    public async Task DeleteFile_RemovesArchiveAndManifestEntry()
+    {
+        var item = await _service.ArchiveFile(Item(WriteSource("x.txt", new byte[10])), new Progress(), _key);
+        var manifest = new SecureFolderManifest { Items = { item } };
+        await _service.WriteManifestAsync(manifest, _key);
+
+        _service.DeleteFile(item);
+
+        Assert.False(File.Exists(_services.GetRequiredService<IFileService>().GetArchivedItemUrl(item)));
+        Assert.Empty(manifest.Items);
+    }
+
+    [Fact]
+    public async Task Manifest_RoundTripsWithTheKey_AndAWrongKeyFails()
+    {
+        var item = new SecureFolderItem { Id = Guid.NewGuid(), Name = "doc.pdf", Size = 42, CRC = 7 };
+        await _service.WriteManifestAsync(new SecureFolderManifest { Items = { item } }, _key);
+
+        var read = await NewService(_services).ReadManifest(_key, new SecureFolderManifest());
+        Assert.Equal("doc.pdf", read.Items.Single().Name);
+        Assert.Equal(item.Id, read.Items.Single().Id);
+
+        // A real archive in the store makes an unreadable manifest a broken vault.
+        await _service.ArchiveFile(Item(WriteSource("y.txt", new byte[10])), new Progress(), _key);
+        var wrongKey = _key.Select(b => (byte)~b).ToArray();
+        await Assert.ThrowsAsync<BrokenFileException>(() => NewService(_services).ReadManifest(wrongKey, new SecureFolderManifest()));
+    }
+
+    private const long Capacity = 1_000_000;
+    private static readonly Guid UserId = Guid.NewGuid();
+
+    private static ItemInfo Item(string path) =>
+        new() { Name = Path.GetFileName(path), Path = path, IsFolder = Directory.Exists(path) };
+
+    private string WriteSource(string name, byte[] content)
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
+        File.WriteAllBytes(path, content);
+        return path;
+    }
+
+    private static byte[] RandomBytes(long length)
+    {
+        var bytes = new byte[length];
+        Random.Shared.NextBytes(bytes);
+        return bytes;
+    }
+
+    /// <summary>With no phone: these tests hand the key in.</summary>
+    internal static SecureFolderService NewService(IServiceProvider s, IPhoneService? phone = null) =>
+        new(phone!, s.GetRequiredService<ICompressionService>(), s.GetRequiredService<IBackupService>(),
+            s.GetRequiredService<IFileService>(), s.GetRequiredService<INotificationService>(), s.GetRequiredService<IUserService>(),
+            s.GetRequiredService<IFileWatcherStore>(), s.GetRequiredService<IWindowsNotificationService>(), s.GetRequiredService<ILogger>(),
+            s, s.GetRequiredService<ICredentialService>(), s.GetRequiredService<IMessageRequestFactory>(), s.GetRequiredService<ILocalizationFactory>());
+
+    /// <summary>
+    /// 006's services as the app registers them; the WPF app's own collaborators are doubles.
+    /// </summary>
+    internal static ServiceProvider BuildServices(string databasePath, HttpClient? httpClient = null, ICloudStoragePluginProvider? pluginProvider = null)
+    {
+        var services = new ServiceCollection();
+        services.AddSingleton(httpClient ?? new HttpClient(new BackendDouble()) { BaseAddress = new Uri("http://backend.test") });
+        services.AddDbContext<L8P8DataContext>(o => o.UseSqlite($"Data Source={databasePath}"), ServiceLifetime.Singleton);
+        services.AddSingleton<IQueuedFileRepository, QueuedFileRepository>();
+        services.AddSingleton<IQueuedFolderRepository, QueuedFolderRepository>();
+        services.AddSingleton<ICompressionService, CompressionService>();
+        services.AddSingleton<ICredentialService, CredentialService>();
+        services.AddSingleton<IUserService, UserService>();
+        services.AddSingleton<IFileService, FileService>();
+        services.AddSingleton<IBackupService, BackupService>();
+        services.AddSingleton<INotificationService, NotificationService>();
+        services.AddSingleton<ILocalizationFactory, LocalizationFactory>();
+        services.AddSingleton<IMessageRequestFactory, MessageRequestFactory>();
+        services.AddSingleton<ILogger, FakeLogger>();
+        services.AddSingleton<ILocalizationService, KeyLocalization>();
+        services.AddSingleton<IFileWatcherStore, NoFileWatcher>();
+        services.AddSingleton<IWindowsNotificationService, NoWindowsNotification>();
+        services.AddSingleton(pluginProvider ?? new NoPluginProvider());
+        var provider = services.BuildServiceProvider();
+        // Created first, as at the app's start: it sets the shared client's timeout.
+        provider.GetRequiredService<IBackupService>();
+        provider.GetRequiredService<IUserService>().InitializeUser().Wait();
+        return provider;
+    }
+
+    /// <summary>The backend's user id and quota for these tests.</summary>
+    private class BackendDouble : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK)
+            {
+                Content = new StringContent(request.RequestUri!.AbsolutePath switch
+                {
+                    "/api/account/userId" => $"\"{UserId}\"",
+                    "/api/backup/size" => $"{{\"Size\":0,\"Capacity\":{Capacity}}}",
+                    _ => "null"
+                }, Encoding.UTF8, "application/json")
+            });
+    }
+
+    internal class Progress : IProgressHandler
+    {
+        private ProgressState _state;
+        public void ProgressChanged(long totalBytesAddedLength) { }
+        public void SetProgressState(ProgressState progressState) => _state = progressState;
+        public ProgressState GetProgressState() => _state;
+        public void Cancel() => _state = ProgressState.Canceled;
+    }
+
+    private class KeyLocalization : ILocalizationService
+    {
+        public string GetTranslation(string key) => key;
+        public void SetLanguage(string language) { }
+        public string[] GetSupportedLanguages() => new[] { "en" };
+    }
+
+    private class NoFileWatcher : IFileWatcherStore
+    {
+        public event Func<string, string, bool, Task> FileChanged { add { } remove { } }
+        public event Action<string> FileMoved { add { } remove { } }
+        public void StartAndWatchFile(string path, string outPath) { }
+        public bool CheckIfFileIsInUse(string path) => false;
+        public bool HasRunningProcess() => false;
+        public void StopAll() { }
+        public void StopWatchingFile(string path) { }
+        public void WatchFile(string path) { }
+    }
+
+    private class NoWindowsNotification : IWindowsNotificationService
+    {
+        public void Success(string title, string message) { }
+        public void Error(string title, string message) { }
+    }
+
+    private class NoPluginProvider : ICloudStoragePluginProvider
+    {
+        public ICloudStoragePluginProxy GetInitializedPlugin() => null!;
+        public List<CloudStoragePluginModel> GetCloudStoragePlugins() => new();
+        public Task<List<ICloudStoragePlugin.BackupFolder>> GetStorages() => Task.FromResult(new List<ICloudStoragePlugin.BackupFolder>());
+        public Task AuthorizePlugin() => Task.CompletedTask;
+        public ICloudStoragePluginProxy InitializePlugin(string name) => null!;
+        public void DisablePlugin() { }
+    }
+}
