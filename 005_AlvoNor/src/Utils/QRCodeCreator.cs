@@ -1,0 +1,32 @@
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using QRCoder;
+
+namespace AlvoNor.Utils;
+
+/// <summary>
+/// Draws a QR code for the given text with the QRCoder package.
+/// </summary>
+public static class QRCodeCreator
+{
+    /// <summary>
+    /// pixelsPerModule is the side of one QR module in pixels. The image is frozen, so it can be
+    /// shown from any thread.
+    /// </summary>
+    public static ImageSource CreateQRCode(string text, int pixelsPerModule)
+    {
+        using var generator = new QRCodeGenerator();
+        using QRCodeData data = generator.CreateQrCode(text, QRCodeGenerator.ECCLevel.Q);
+        byte[] png = new PngByteQRCode(data).GetGraphic(pixelsPerModule);
+
+        using var stream = new MemoryStream(png);
+        var image = new BitmapImage();
+        image.BeginInit();
+        image.CacheOption = BitmapCacheOption.OnLoad;
+        image.StreamSource = stream;
+        image.EndInit();
+        image.Freeze();
+
+        return image;
+    }
+}
