@@ -6,5 +6,11 @@ namespace BrariZo.Models
     public class LocalNetworkConfig
     {
         public int Port { get; set; }
+
+        /// <summary>
+        /// The address to listen on; when empty, the machine's first IPv4 address
+        /// (ILocalServer.GetLocalIPAddress) is used.
+        /// </summary>
+        public string? Address { get; set; }
     }
 }

@@ -1,0 +1,163 @@
+using BrariZo.Crypto;
+using BrariZo.Models;
+using BrariZo.Services;
+using System.Buffers.Binary;
+using System.Diagnostics;
+using System.IO.Pipes;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using Xunit;
+using Constants = BrariZo.Utils.Constants;
+
+namespace MySafe.Tests;
+
+/// <summary>
+/// The browser's native-messaging host (004): its framing, parent lookup, relaying and start. The
+/// relay reads the installer's vault (PELDAZO/KeyVault), so these run with the credential tests.
+/// </summary>
+[Collection("Credentials")]
+public class HostTests
+{
+    private static byte[] Frame(string json)
+    {
+        var body = Encoding.UTF8.GetBytes(json);
+        var frame = new byte[4 + body.Length];
+        BinaryPrimitives.WriteInt32LittleEndian(frame, body.Length);
+        body.CopyTo(frame, 4);
+        return frame;
+    }
+
+    [Fact]
+    public async Task ReadData_ReadsOneFrame_ThenEmptyAtEnd()
+    {
+        const string json = "{\"Transaction\":\"1\",\"RPC\":{\"Type\":\"ActivateWindowEvent\"}}";
+        var stream = new BrowserStreamService(new MemoryStream(Frame(json)), Stream.Null);
+
+        Assert.Equal(json, Encoding.UTF8.GetString(await stream.ReadData(new())));
+        Assert.Empty(await stream.ReadData(new()));
+    }
+
+    [Fact]
+    public async Task WriteErrorMessage_WritesLengthPrefixedJson()
+    {
+        var output = new MemoryStream();
+        await new BrowserStreamService(Stream.Null, output).WriteErrorMessage("<Main>$");
+
+        var bytes = output.ToArray();
+        Assert.Equal(bytes.Length - 4, BinaryPrimitives.ReadInt32LittleEndian(bytes));
+        Assert.Equal("<Main>$", JsonDocument.Parse(bytes.AsMemory(4)).RootElement.GetProperty("Source").GetString());
+    }
+
+    [Fact]
+    public void GetParentProcess_FindsTheParent_AndNullForTheFirstProcess()
+    {
+        using var child = Process.Start("sleep", "30");
+        try
+        {
+            var stream = new BrowserStreamService(Stream.Null, Stream.Null);
+            Assert.Equal(Environment.ProcessId, stream.GetParentProcess(child.Id)!.Id);
+            Assert.NotEqual(Environment.ProcessId, stream.GetParentProcess().Id);
+            Assert.Null(stream.GetParentProcess(1));
+        }
+        finally
+        {
+            child.Kill();
+        }
+    }
+
+    [Fact]
+    public async Task ProcessExtensionMessage_RelaysToAgentAndPhone_AndPhoneMessagesToBrowser()
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        var vaultKey = RandomNumberGenerator.GetBytes(32);
+        var vault = Path.Combine(Constants.INSTALLER_LOCAL_APP_DATA_PATH, "svlt.peldazo");
+        new CredentialService().SetCompressedCredential("PELDAZO/KeyVault", Convert.ToBase64String(vaultKey));
+        using (var aes = new AesGcm(vaultKey, 16))
+            File.WriteAllBytes(vault, KeyShare.Encrypt(aes, JsonSerializer.SerializeToUtf8Bytes(new[]
+                { new PairingClient { Type = "mySafe", LocalNetworkConfig = new() { Address = "127.0.0.1", Port = port } } })));
+        using var fromHost = new AnonymousPipeServerStream(PipeDirection.In);
+        var browser = new BrowserStreamService(Stream.Null, new AnonymousPipeClientStream(PipeDirection.Out, fromHost.ClientSafePipeHandle));
+        var localServer = new SocketServer();
+        var host = new MessageService(browser, localServer, new ExternalPairingService(new CredentialService()));
+        try
+        {
+            var agent = ServeAgent(3);
+            const string setBrowser = "{\"Transaction\":\"1\",\"RPC\":{\"Type\":\"SetBrowserRequest\",\"Browser\":\"chrome\"}}";
+            var first = host.ProcessExtensionMessage(Encoding.UTF8.GetBytes(setBrowser), new());
+            using var phone = new TcpClient();
+            await phone.ConnectAsync(IPAddress.Loopback, port);
+            await first;
+
+            const string toPhone = "{\"Transaction\":\"2\",\"Payload\":\"abc\"}";
+            await host.ProcessExtensionMessage(Encoding.UTF8.GetBytes(toPhone), new());
+            var frame = new byte[4 + toPhone.Length];
+            await phone.GetStream().ReadExactlyAsync(frame).AsTask().WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal(Frame(toPhone), frame);
+
+            await phone.GetStream().WriteAsync(Frame("{\"Type\":\"FromPhone\"}"));
+            var toBrowser = await new BrowserStreamService(fromHost, Stream.Null).ReadData(new()).WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal("{\"Type\":\"FromPhone\"}", Encoding.UTF8.GetString(toBrowser));
+
+            await host.DisconnectBrowser();
+            var toAgent = await agent.WaitAsync(TimeSpan.FromSeconds(20));
+            Assert.Contains(setBrowser, toAgent);
+            Assert.Equal(new[] { "ConnectedEvent", "DisconnectedEvent", "SetBrowserRequest" },
+                toAgent.Select(m => JsonDocument.Parse(m).RootElement.GetProperty("RPC").GetProperty("Type").GetString()).Order());
+        }
+        finally
+        {
+            await localServer.StopAsync();
+            new CredentialService().RemoveCredential("PELDAZO/KeyVault");
+            File.Delete(vault);
+        }
+    }
+
+    /// <summary>
+    /// Serves the agent's pipe for the given number of connections, one message each. A byte-mode
+    /// pipe, as message mode is Windows-only; the next instance waits before the last one closes.
+    /// </summary>
+    private static async Task<List<string>> ServeAgent(int count)
+    {
+        var messages = new List<string>();
+        var buffer = new byte[4096];
+        var pipe = new NamedPipeServerStream(MessageService.PIPE_NAME, PipeDirection.InOut, 2, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        while (messages.Count < count)
+        {
+            await pipe.WaitForConnectionAsync();
+            messages.Add(Encoding.UTF8.GetString(buffer, 0, await pipe.ReadAsync(buffer)));
+            var next = new NamedPipeServerStream(MessageService.PIPE_NAME, PipeDirection.InOut, 2, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+            pipe.Dispose();
+            pipe = next;
+        }
+        pipe.Dispose();
+        return messages;
+    }
+
+    [Fact]
+    public async Task Host_WithoutTheAgent_RepliesWithErrorAndExitsWithOne()
+    {
+        var home = Directory.CreateTempSubdirectory().FullName;
+        var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "part.dll"))
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+        };
+        start.Environment["HOME"] = home;
+        start.Environment["XDG_DATA_HOME"] = home;
+        using var host = Process.Start(start)!;
+        await host.StandardInput.BaseStream.WriteAsync(Frame("{\"Transaction\":\"1\",\"RPC\":{\"Type\":\"SetBrowserRequest\"}}"));
+        await host.StandardInput.BaseStream.FlushAsync();
+
+        var reply = await new BrowserStreamService(host.StandardOutput.BaseStream, Stream.Null).ReadData(new());
+        await host.WaitForExitAsync();
+
+        Assert.Equal("<Main>$", JsonDocument.Parse(reply).RootElement.GetProperty("Source").GetString());
+        Assert.Equal(1, host.ExitCode);
+    }
+}
