@@ -1,4 +1,3 @@
-using BrariZo.Controls.Windows;
 using System.ComponentModel;
 using AlvoNor.Helpers;
 using Microsoft.Extensions.Configuration;
@@ -6,9 +5,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using System.Windows;
 using AlvoNor.Interfaces;
-using L8P8Controls.Services;
-using L8P8Controls.Storage.GoogleDrive;
-using BrariZo.Helpers;
 using Microsoft.Extensions.Logging;
 using Sentry;
 using System.Windows.Controls;
@@ -17,7 +13,6 @@ using RoutedEventArgs = System.Windows.RoutedEventArgs;
 using Button = System.Windows.Controls.Button;
 using MessageBox = System.Windows.MessageBox;
 using System.Windows.Interop;
-using L8P8Controls.Services.Notifications;
 using MessageBoxImage = System.Windows.MessageBoxImage;
 
 namespace AlvoNor;

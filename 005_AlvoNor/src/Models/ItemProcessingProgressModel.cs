@@ -145,9 +145,9 @@ internal class ItemProcessingProgressModel : ModelBase, IProgressHandler
         switch (uploadState)
         {
             case ProgressState.Canceled:
-                // Cancel and Complete apply only while Processing; otherwise the state and events
+                // Cancel and Complete apply only while Pending (in progress); otherwise the state and events
                 // stay untouched.
-                if (!ProgressState.Equals(ProgressState.Processing))
+                if (!ProgressState.Equals(ProgressState.Pending))
                 {
                     //can't cancel an upload thats not being processed
                     return;
@@ -156,7 +156,7 @@ internal class ItemProcessingProgressModel : ModelBase, IProgressHandler
                 Canceled?.Invoke(this);
                 break;
             case ProgressState.Completed:
-                if (!ProgressState.Equals(ProgressState.Processing))
+                if (!ProgressState.Equals(ProgressState.Pending))
                 {
                     return;
                 }

@@ -88,7 +88,7 @@ namespace AlvoNor.Providers
 
             try
             {
-                await _userService.InitializeUser(throwException: false);
+                await _userService.InitializeUser();
 
 
                 _plugin = InitializePlugin(selectedCloudStorage);

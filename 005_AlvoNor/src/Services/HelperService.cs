@@ -1,4 +1,3 @@
-using BrariZo.Models.IPCRequestModels;
 using BrariZo.Services;
 
 namespace AlvoNor.Services

@@ -213,7 +213,7 @@ namespace AlvoNor.Services
         public MoveItemModalViewModel OpenMoveItemsModal(Guid[] ids)
         {
             var modal = CreateModal<MoveItemModalViewModel>();
-            modal.ItemEventArgs = new MoveItemEventArgs(ids);
+            modal.ItemEventArgs = new MoveItemEventArgs(ids, null);
             _modalStack.Push(modal);
 
             return modal;
@@ -221,7 +221,7 @@ namespace AlvoNor.Services
         public MoveItemModalViewModel OpenMoveItemModal(Guid id)
         {
             var modal = CreateModal<MoveItemModalViewModel>();
-            modal.ItemEventArgs = new MoveItemEventArgs(new[] { id });
+            modal.ItemEventArgs = new MoveItemEventArgs(new[] { id }, null);
             _modalStack.Push(modal);
 
             return modal;

@@ -1,4 +1,4 @@
-using BrariZo;
+using BrariZo.Utils;
 using System.Drawing;
 
 namespace AlvoNor.Stores

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows.Input;
 using AlvoNor.Commands;
-using AlvoNor.Models.Secrets;
 using AlvoNor.Properties;
 using AlvoNor.Services;
 using AlvoNor.Stores;

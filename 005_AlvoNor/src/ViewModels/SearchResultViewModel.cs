@@ -57,7 +57,7 @@ internal class SearchResultViewModel : SecureFolderViewModelBase
         SearchText = value;
         // Case-insensitive name match over all items, sorted by date descending-flag true,
         // ignoring the current folder.
-        var list = _secureFolderStore.GetItems(ColumnType.Date, true).Where(item => item.Name.ToLower().Contains(value.ToLower())).ToArray();
+        var list = _secureFolderStore.GetItems(ColumnType.CreatedDate, true).Where(item => item.Name.ToLower().Contains(value.ToLower())).ToArray();
         Items = new ObservableCollection<SecureFolderItemViewModel>(list);
         UpdateItemsUI();
     }

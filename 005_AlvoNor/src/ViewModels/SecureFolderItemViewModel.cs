@@ -1,4 +1,4 @@
-using AlvoNor.Domain.Models;
+using Domain.Models;
 
 using System;
 using System.Threading.Tasks;

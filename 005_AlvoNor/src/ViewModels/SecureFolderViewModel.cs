@@ -1,6 +1,6 @@
 using AlvoNor.Commands.FolderCommands;
 using AlvoNor.Commands.ItemCommands;
-using AlvoNor.Domain.Models;
+using Domain.Models;
 using AlvoNor.Services;
 using AlvoNor.Stores;
 

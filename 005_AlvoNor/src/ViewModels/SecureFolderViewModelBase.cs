@@ -1,6 +1,6 @@
 using AlvoNor.Commands;
 using AlvoNor.Commands.ItemCommands;
-using AlvoNor.Domain.Models;
+using Domain.Models;
 using AlvoNor.Infrastructure.Types;
 using AlvoNor.Services;
 using AlvoNor.Stores;

@@ -1,9 +1,7 @@
 using AlvoNor.Commands;
-using AlvoNor.Domain.Models;
-using AlvoNor.Localizations;
+using Domain.Models;
 using BrariZo.Factories;
 using BrariZo.Services;
-using NetSparkle.Enums;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;

@@ -49,15 +49,15 @@ namespace AlvoNor.Views
         {
             switch ((Domain.Models.EnvironmentType)Settings.Default.Environment)
             {
-                case Domain.Models.EnvironmentType.qa:
+                case Domain.Models.EnvironmentType.Dev:
                     devEnv.IsChecked = true;
                     break;
-                case Domain.Models.EnvironmentType.dev:
+                case Domain.Models.EnvironmentType.Alpha:
                     alphaEnv.IsChecked = true;
                     break;
-                case Domain.Models.EnvironmentType.production:
+                case Domain.Models.EnvironmentType.PROD:
                     prodEnv.IsChecked = true; break;
-                case Domain.Models.EnvironmentType.versioning:
+                case Domain.Models.EnvironmentType.QA:
                     qaEnv.IsChecked = true; break;
             }
         }
@@ -180,25 +180,25 @@ namespace AlvoNor.Views
         }
 
         /// <summary>
-        /// Any sender that is none of the first three buttons selects the versioning environment.
+        /// Any sender that is none of the first three buttons selects the QA environment.
         /// </summary>
         private void EnvChecked(object sender, RoutedEventArgs e)
         {
             if (sender == devEnv)
             {
-                Settings.Default.Environment = (int)Domain.Models.EnvironmentType.qa;
+                Settings.Default.Environment = (int)Domain.Models.EnvironmentType.Dev;
             }
             else if (sender == alphaEnv)
             {
-                Settings.Default.Environment = (int)Domain.Models.EnvironmentType.dev;
+                Settings.Default.Environment = (int)Domain.Models.EnvironmentType.Alpha;
             }
             else if (sender == prodEnv)
             {
-                Settings.Default.Environment = (int)Domain.Models.EnvironmentType.production;
+                Settings.Default.Environment = (int)Domain.Models.EnvironmentType.PROD;
             }
             else
             {
-                Settings.Default.Environment = (int)Domain.Models.EnvironmentType.versioning;
+                Settings.Default.Environment = (int)Domain.Models.EnvironmentType.QA;
             }
             // The choice is saved at once, so it persists even if pairing is never finished.
             Settings.Default.Save();

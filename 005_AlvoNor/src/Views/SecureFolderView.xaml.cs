@@ -40,6 +40,17 @@ namespace AlvoNor.Views
             UploadPopup.IsOpen = true;
         }
 
+        /// <summary>
+        /// Files and folders dropped from Explorer are imported into the open folder.
+        /// </summary>
+        private void SecureFolderView_Drop(object sender, DragEventArgs e)
+        {
+            if (e.Data.GetData(DataFormats.FileDrop) is string[] paths && paths.Length > 0)
+            {
+                _viewModel.ImportItems.Execute(new DropItemsEventArgs(paths, _viewModel.CurrentFolderId));
+            }
+        }
+
         private void CloseCreateFolder(object sender, RoutedEventArgs e)
         {
             folderNameTextbox.Text = string.Empty;

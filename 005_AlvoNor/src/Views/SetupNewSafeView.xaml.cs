@@ -1,5 +1,4 @@
 using AlvoNor;
-using AlvoNor.Factories;
 using AlvoNor.Models;
 using AlvoNor.Utils;
 using AlvoNor.Properties;

@@ -1,3 +1,4 @@
+using BrariZo.Crypto;
 using BrariZo.Factories;
 using BrariZo.Models;
 using BrariZo.Models.ResponseModels;
@@ -80,6 +81,16 @@ public class PhoneService : IPhoneService
         byte[] ipcMessage = new byte[guidStringBytes.Length + guidGuid.Length];
         Array.Copy(guidStringBytes, ipcMessage, guidStringBytes.Length);
         Array.Copy(guidGuid, 0, ipcMessage, guidStringBytes.Length, guidGuid.Length);
+
+        // An access request is also offered to the phone over Bluetooth, signed so the phone can
+        // tell it comes from this device. It is not awaited: the message below is sent either way.
+        if (withAccessRequest)
+            _ = _ipcServerProtocol.EnqueueBleRequest(new BleRequest
+            {
+                Device = deviceId,
+                Transaction = guidString,
+                Signature = KeyShare.SignSignature(ipcMessage, session.EcdsaKey.Private)
+            });
 
         // The cache is replaced only after a reply arrives. If SendMessage throws, the previous
         // key stays cached.

@@ -1,5 +1,5 @@
 using AlvoNor.Commands;
-using AlvoNor.Domain.Models;
+using Domain.Models;
 using AlvoNor.Interfaces.Items;
 using AlvoNor.Stores;
 using System.Windows.Input;

@@ -1,4 +1,3 @@
-using AlvoNor.Interfaces.App;
 using AlvoNor.Interfaces.Items;
 using AlvoNor.Stores;
 using AlvoNor.ViewModels;

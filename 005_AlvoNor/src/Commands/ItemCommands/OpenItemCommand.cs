@@ -57,10 +57,10 @@ namespace AlvoNor.Commands.ItemCommands
                 }
                 else
                 {
-                    // A file must also be a SecureFolderItemViewModel; its view is maximized
-                    // before the store opens it.
+                    // A file must also be a SecureFolderItemViewModel; it is told of the double click
+                    // (so its pending single-click toggle is skipped) before the store opens it.
                     SecureFolderItemViewModel itemVM = (SecureFolderItemViewModel)parameter;
-                    itemVM.Toggle(System.Windows.WindowState.Maximized, null);
+                    itemVM.Toggle(2, null);
                     _secureFolderStore.OpenFile(entity.Id);
                     return;
                 }

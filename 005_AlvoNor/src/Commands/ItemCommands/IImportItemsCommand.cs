@@ -1,0 +1,7 @@
+using System.Windows.Input;
+
+namespace AlvoNor.Commands.ItemCommands;
+
+internal interface IImportItemsCommand : ICommand
+{
+}

@@ -1,0 +1,7 @@
+using System.Windows.Input;
+
+namespace AlvoNor.Interfaces;
+
+internal interface ICloseNotificationCommand : ICommand
+{
+}

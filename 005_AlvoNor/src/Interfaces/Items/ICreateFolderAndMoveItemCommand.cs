@@ -1,0 +1,7 @@
+using System.Windows.Input;
+
+namespace AlvoNor.Interfaces.Items;
+
+internal interface ICreateFolderAndMoveItemCommand : ICommand
+{
+}

@@ -1,0 +1,5 @@
+namespace AlvoNor.Stores;
+
+internal interface IMainNavigationStore : INavigationStore
+{
+}
