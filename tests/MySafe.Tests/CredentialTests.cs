@@ -108,7 +108,7 @@ public class CredentialTests : IDisposable
             }
         };
         var vaultKey = RandomNumberGenerator.GetBytes(32);
-        _credentials.SetCredential("PELDAZO/KeyVault", Convert.ToBase64String(vaultKey));
+        _credentials.SetCompressedCredential("PELDAZO/KeyVault", Convert.ToBase64String(vaultKey));
         Directory.CreateDirectory(Constants.INSTALLER_LOCAL_APP_DATA_PATH);
         using (var aes = new AesGcm(vaultKey, 16))
             File.WriteAllBytes(VaultPath, KeyShare.Encrypt(aes, Encoding.UTF8.GetBytes(

@@ -120,22 +120,25 @@ public class HostTests
 
     /// <summary>
     /// Serves the agent's pipe for the given number of connections, one message each. A byte-mode
-    /// pipe, as message mode is Windows-only; the next instance waits before the last one closes.
+    /// pipe, as message mode is Windows-only; a spare instance keeps the pipe listening while one
+    /// connection is read, since the host may connect twice at once.
     /// </summary>
     private static async Task<List<string>> ServeAgent(int count)
     {
         var messages = new List<string>();
         var buffer = new byte[4096];
-        var pipe = new NamedPipeServerStream(MessageService.PIPE_NAME, PipeDirection.InOut, 2, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        NamedPipeServerStream NewInstance() => new(MessageService.PIPE_NAME, PipeDirection.InOut, 3, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        var pipe = NewInstance();
+        var spare = NewInstance();
         while (messages.Count < count)
         {
             await pipe.WaitForConnectionAsync();
             messages.Add(Encoding.UTF8.GetString(buffer, 0, await pipe.ReadAsync(buffer)));
-            var next = new NamedPipeServerStream(MessageService.PIPE_NAME, PipeDirection.InOut, 2, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
             pipe.Dispose();
-            pipe = next;
+            (pipe, spare) = (spare, NewInstance());
         }
         pipe.Dispose();
+        spare.Dispose();
         return messages;
     }
 

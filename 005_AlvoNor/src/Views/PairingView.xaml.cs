@@ -108,7 +108,7 @@ namespace AlvoNor.Views
         private void LongPoll()
         {
             polling = true;
-            var serviceUrl = "https://api.safe-pairing.example";
+            var serviceUrl = Settings.Default.BackendAddress;
             longPollTask = WebService.GetPairingResponse(serviceUrl, pairingSession.Nonce);
             longPollTask.ContinueWith(async (prt) =>
             {
