@@ -1,5 +1,5 @@
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
+using AlvoNor.Infrastructure.Extensions;
 using QRCoder;
 
 namespace AlvoNor.Utils;
@@ -10,8 +10,7 @@ namespace AlvoNor.Utils;
 public static class QRCodeCreator
 {
     /// <summary>
-    /// pixelsPerModule is the side of one QR module in pixels. The image is frozen, so it can be
-    /// shown from any thread.
+    /// pixelsPerModule is the side of one QR module in pixels.
     /// </summary>
     public static ImageSource CreateQRCode(string text, int pixelsPerModule)
     {
@@ -20,13 +19,6 @@ public static class QRCodeCreator
         byte[] png = new PngByteQRCode(data).GetGraphic(pixelsPerModule);
 
         using var stream = new MemoryStream(png);
-        var image = new BitmapImage();
-        image.BeginInit();
-        image.CacheOption = BitmapCacheOption.OnLoad;
-        image.StreamSource = stream;
-        image.EndInit();
-        image.Freeze();
-
-        return image;
+        return stream.ImageSourceFromStream();
     }
 }

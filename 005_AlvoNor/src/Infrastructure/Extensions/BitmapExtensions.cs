@@ -16,6 +16,14 @@ public static class BitmapExtensions
         bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
         stream.Position = 0;
 
+        return stream.ImageSourceFromStream();
+    }
+
+    /// <summary>
+    /// Decodes an image (such as PNG) into a frozen WPF image, which can be shown from any thread.
+    /// </summary>
+    public static ImageSource ImageSourceFromStream(this Stream stream)
+    {
         var image = new BitmapImage();
         image.BeginInit();
         image.CacheOption = BitmapCacheOption.OnLoad;

@@ -2,13 +2,10 @@ using L8P8Data.Models;
 
 namespace L8P8Data.Repositories;
 
-public class QueuedFileRepository : IQueuedFileRepository
+public class QueuedFileRepository : QueuedItemRepository<QueuedFile>, IQueuedFileRepository
 {
-    private readonly L8P8DataContext _context;
-
-    public QueuedFileRepository(L8P8DataContext context)
+    public QueuedFileRepository(L8P8DataContext context) : base(context)
     {
-        _context = context;
     }
 
     /// <summary>
@@ -27,25 +24,5 @@ public class QueuedFileRepository : IQueuedFileRepository
         };
         await _context.QueuedFiles.AddAsync(queuedFile);
         return queuedFile;
-    }
-
-    public void Delete(QueuedFile queuedFile)
-    {
-        _context.QueuedFiles.Remove(queuedFile);
-    }
-
-    public void RemoveAll()
-    {
-        _context.QueuedFiles.RemoveRange(_context.QueuedFiles);
-    }
-
-    public void SaveChanges()
-    {
-        _context.SaveChanges();
-    }
-
-    public IQueryable<QueuedFile> GetAll()
-    {
-        return _context.QueuedFiles;
     }
 }

@@ -2,13 +2,10 @@ using L8P8Data.Models;
 
 namespace L8P8Data.Repositories;
 
-public class QueuedFolderRepository : IQueuedFolderRepository
+public class QueuedFolderRepository : QueuedItemRepository<QueuedFolder>, IQueuedFolderRepository
 {
-    private readonly L8P8DataContext _context;
-
-    public QueuedFolderRepository(L8P8DataContext context)
+    public QueuedFolderRepository(L8P8DataContext context) : base(context)
     {
-        _context = context;
     }
 
     /// <summary>
@@ -25,25 +22,5 @@ public class QueuedFolderRepository : IQueuedFolderRepository
         };
         await _context.QueuedFolders.AddAsync(queuedFolder);
         return queuedFolder;
-    }
-
-    public void Delete(QueuedFolder queuedFolder)
-    {
-        _context.QueuedFolders.Remove(queuedFolder);
-    }
-
-    public void RemoveAll()
-    {
-        _context.QueuedFolders.RemoveRange(_context.QueuedFolders);
-    }
-
-    public void SaveChanges()
-    {
-        _context.SaveChanges();
-    }
-
-    public IQueryable<QueuedFolder> GetAll()
-    {
-        return _context.QueuedFolders;
     }
 }
