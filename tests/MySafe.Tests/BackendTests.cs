@@ -15,6 +15,7 @@ using BrariZo.Utils;
 using BrariZo.WebServices;
 using Newtonsoft.Json;
 using Xunit;
+using static MySafe.Tests.Fakes;
 
 namespace MySafe.Tests;
 
@@ -181,7 +182,7 @@ public class BackendTests(BackendFixture backend) : IClassFixture<BackendFixture
         var (token, _) = await PostPairingReply(HexId.GenereateHexId());
         using var ecdsa = ECDsa.Create(KeyShare.Curve);
         var users = new UserService(Client(token), _credentials);
-        var localServer = DispatchProxy.Create<ILocalServer, Absent>();
+        var localServer = Fake<ILocalServer>();
         var saved = new SessionService(_credentials, new FileService(null!, users, null!), users, new ExternalPairingService(_credentials), localServer)
         {
             Session = new Session
@@ -206,11 +207,5 @@ public class BackendTests(BackendFixture backend) : IClassFixture<BackendFixture
         Assert.True(pairing.CheckIfPaired());
         pairing.Logout();
         Assert.False(pairing.CheckIfPaired());
-    }
-
-    /// <summary>A local server that never connects, so phone traffic would go through the backend.</summary>
-    public class Absent : DispatchProxy
-    {
-        protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.ReturnType == typeof(Task) ? Task.CompletedTask : null;
     }
 }

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Reflection;
 using System.Security.Cryptography;
 using BrariZo.Factories;
 using BrariZo.Models;
@@ -13,6 +12,7 @@ using L8P8Data;
 using L8P8Data.Repositories;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using static MySafe.Tests.Fakes;
 
 namespace MySafe.Tests;
 
@@ -22,23 +22,6 @@ namespace MySafe.Tests;
 /// </summary>
 public class BackupTests : IDisposable
 {
-    public class FakeProxy : DispatchProxy
-    {
-        internal Dictionary<string, Func<object?>> Calls = new();
-
-        protected override object? Invoke(MethodInfo? method, object?[]? args) =>
-            Calls.TryGetValue(method!.Name, out var call) ? call()
-            : method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
-    }
-
-    /// <summary>An interface double: the named members answer as given, the rest with defaults.</summary>
-    private static T Fake<T>(params (string Name, Func<object?> Call)[] calls) where T : class
-    {
-        var fake = DispatchProxy.Create<T, FakeProxy>();
-        ((FakeProxy)(object)fake).Calls = calls.ToDictionary(c => c.Name, c => c.Call);
-        return fake;
-    }
-
     /// <summary>The backend: answers every call with a storage consumption and records it.</summary>
     private sealed class Backend(List<HttpRequestMessage> requests) : HttpMessageHandler
     {

@@ -4,16 +4,15 @@ using BrariZo.Exceptions;
 using BrariZo.Factories;
 using BrariZo.Handlers;
 using BrariZo.Models;
-using BrariZo.Plugins;
 using BrariZo.Providers;
 using BrariZo.Services;
-using CloudStoragePlugin;
 using Domain.Models;
 using L8P8Data;
 using L8P8Data.Repositories;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using static MySafe.Tests.Fakes;
 
 namespace MySafe.Tests;
 
@@ -160,8 +159,8 @@ public class SecureFolderTests : IDisposable
     }
 
     /// <summary>With no phone: these tests hand the key in.</summary>
-    internal static SecureFolderService NewService(IServiceProvider s, IPhoneService? phone = null) =>
-        new(phone!, s.GetRequiredService<ICompressionService>(), s.GetRequiredService<IBackupService>(),
+    private static SecureFolderService NewService(IServiceProvider s) =>
+        new(null!, s.GetRequiredService<ICompressionService>(), s.GetRequiredService<IBackupService>(),
             s.GetRequiredService<IFileService>(), s.GetRequiredService<INotificationService>(), s.GetRequiredService<IUserService>(),
             s.GetRequiredService<IFileWatcherStore>(), s.GetRequiredService<IWindowsNotificationService>(), s.GetRequiredService<ILogger>(),
             s, s.GetRequiredService<ICredentialService>(), s.GetRequiredService<IMessageRequestFactory>(), s.GetRequiredService<ILocalizationFactory>());
@@ -169,10 +168,10 @@ public class SecureFolderTests : IDisposable
     /// <summary>
     /// 006's services as the app registers them; the WPF app's own collaborators are doubles.
     /// </summary>
-    internal static ServiceProvider BuildServices(string databasePath, HttpClient? httpClient = null, ICloudStoragePluginProvider? pluginProvider = null)
+    private static ServiceProvider BuildServices(string databasePath)
     {
         var services = new ServiceCollection();
-        services.AddSingleton(httpClient ?? new HttpClient(new BackendDouble()) { BaseAddress = new Uri("http://backend.test") });
+        services.AddSingleton(new HttpClient(new BackendDouble()) { BaseAddress = new Uri("http://backend.test") });
         services.AddDbContext<L8P8DataContext>(o => o.UseSqlite($"Data Source={databasePath}"), ServiceLifetime.Singleton);
         services.AddSingleton<IQueuedFileRepository, QueuedFileRepository>();
         services.AddSingleton<IQueuedFolderRepository, QueuedFolderRepository>();
@@ -185,10 +184,10 @@ public class SecureFolderTests : IDisposable
         services.AddSingleton<ILocalizationFactory, LocalizationFactory>();
         services.AddSingleton<IMessageRequestFactory, MessageRequestFactory>();
         services.AddSingleton<ILogger, FakeLogger>();
-        services.AddSingleton<ILocalizationService, KeyLocalization>();
-        services.AddSingleton<IFileWatcherStore, NoFileWatcher>();
-        services.AddSingleton<IWindowsNotificationService, NoWindowsNotification>();
-        services.AddSingleton(pluginProvider ?? new NoPluginProvider());
+        services.AddSingleton(Fake<ILocalizationService>(("GetTranslation", () => "text")));
+        services.AddSingleton(Fake<IFileWatcherStore>());
+        services.AddSingleton(Fake<IWindowsNotificationService>());
+        services.AddSingleton(Fake<ICloudStoragePluginProvider>());
         var provider = services.BuildServiceProvider();
         // Created first, as at the app's start: it sets the shared client's timeout.
         provider.GetRequiredService<IBackupService>();
@@ -218,40 +217,5 @@ public class SecureFolderTests : IDisposable
         public void SetProgressState(ProgressState progressState) => _state = progressState;
         public ProgressState GetProgressState() => _state;
         public void Cancel() => _state = ProgressState.Canceled;
-    }
-
-    private class KeyLocalization : ILocalizationService
-    {
-        public string GetTranslation(string key) => key;
-        public void SetLanguage(string language) { }
-        public string[] GetSupportedLanguages() => new[] { "en" };
-    }
-
-    private class NoFileWatcher : IFileWatcherStore
-    {
-        public event Func<string, string, bool, Task> FileChanged { add { } remove { } }
-        public event Action<string> FileMoved { add { } remove { } }
-        public void StartAndWatchFile(string path, string outPath) { }
-        public bool CheckIfFileIsInUse(string path) => false;
-        public bool HasRunningProcess() => false;
-        public void StopAll() { }
-        public void StopWatchingFile(string path) { }
-        public void WatchFile(string path) { }
-    }
-
-    private class NoWindowsNotification : IWindowsNotificationService
-    {
-        public void Success(string title, string message) { }
-        public void Error(string title, string message) { }
-    }
-
-    private class NoPluginProvider : ICloudStoragePluginProvider
-    {
-        public ICloudStoragePluginProxy GetInitializedPlugin() => null!;
-        public List<CloudStoragePluginModel> GetCloudStoragePlugins() => new();
-        public Task<List<ICloudStoragePlugin.BackupFolder>> GetStorages() => Task.FromResult(new List<ICloudStoragePlugin.BackupFolder>());
-        public Task AuthorizePlugin() => Task.CompletedTask;
-        public ICloudStoragePluginProxy InitializePlugin(string name) => null!;
-        public void DisablePlugin() { }
     }
 }
