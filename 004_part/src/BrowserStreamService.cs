@@ -1,4 +1,4 @@
-using System.Buffers.Binary;
+using BrariZo.IO;
 using System.Diagnostics;
 using System.Management;
 using System.Text.Json;
@@ -48,14 +48,7 @@ public class BrowserStreamService
     /// </summary>
     public async Task<byte[]> ReadData(CancellationTokenSource cancel)
     {
-        var header = new byte[4];
-        if (await _input.ReadAtLeastAsync(header, header.Length, false, cancel.Token) < header.Length)
-        {
-            return [];
-        }
-        var message = new byte[BinaryPrimitives.ReadInt32LittleEndian(header)];
-        await _input.ReadExactlyAsync(message, cancel.Token);
-        return message;
+        return await MessageFrame.ReadAsync(_input, cancel.Token) ?? [];
     }
 
     /// <summary>
@@ -64,13 +57,11 @@ public class BrowserStreamService
     /// </summary>
     public async Task WriteData(byte[] message)
     {
-        var header = new byte[4];
-        BinaryPrimitives.WriteInt32LittleEndian(header, message.Length);
+        var frame = MessageFrame.Create(message);
         await _writeLock.WaitAsync();
         try
         {
-            await _output.WriteAsync(header);
-            await _output.WriteAsync(message);
+            await _output.WriteAsync(frame);
             await _output.FlushAsync();
         }
         finally

@@ -1,7 +1,7 @@
+using BrariZo.IO;
 using BrariZo.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using System.Buffers.Binary;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
@@ -144,9 +144,7 @@ public class SocketServer : ILocalServer
         if (!IsConnected || client == null)
             return false;
 
-        var frame = new byte[4 + message.Length];
-        BinaryPrimitives.WriteInt32LittleEndian(frame, message.Length);
-        message.CopyTo(frame, 4);
+        var frame = MessageFrame.Create(message);
         await _writeLock.WaitAsync();
         try
         {
@@ -230,13 +228,9 @@ public class SocketServer : ILocalServer
 
     private async Task ReadLoop(NetworkStream stream, CancellationToken token)
     {
-        var header = new byte[4];
         while (true)
         {
-            await stream.ReadExactlyAsync(header, token);
-            var message = new byte[BinaryPrimitives.ReadInt32LittleEndian(header)];
-            await stream.ReadExactlyAsync(message, token);
-            HandleMessage(message);
+            HandleMessage(await MessageFrame.ReadAsync(stream, token) ?? throw new EndOfStreamException());
         }
     }
 
