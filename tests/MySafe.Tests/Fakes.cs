@@ -16,13 +16,20 @@ internal static class Fakes
         return fake;
     }
 
+    /// <summary>The arguments of the double's last call of a member, e.g. a handler it was given.</summary>
+    public static object?[]? LastArgs(object fake, string name) => ((FakeProxy)fake).Args[name];
+
     public class FakeProxy : DispatchProxy
     {
         internal Dictionary<string, Func<object?>> Calls = new();
+        internal Dictionary<string, object?[]?> Args = new();
 
-        protected override object? Invoke(MethodInfo? method, object?[]? args) =>
-            Calls.TryGetValue(method!.Name, out var call) ? call()
-            : method.ReturnType == typeof(Task) ? Task.CompletedTask
-            : method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            Args[method!.Name] = args;
+            return Calls.TryGetValue(method.Name, out var call) ? call()
+                : method.ReturnType == typeof(Task) ? Task.CompletedTask
+                : method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+        }
     }
 }

@@ -4,6 +4,7 @@ using BrariZo.Exceptions;
 using BrariZo.Factories;
 using BrariZo.Handlers;
 using BrariZo.Models;
+using BrariZo.Models.ResponseModels;
 using BrariZo.Providers;
 using BrariZo.Services;
 using Domain.Models;
@@ -72,9 +73,11 @@ public class SecureFolderTests : IDisposable
     public async Task ArchiveFile_OverTheQuota_RemovesTheArchive()
     {
         var source = WriteSource("big.bin", RandomBytes(Capacity + 1));
+        var store = _services.GetRequiredService<IFileService>().GetStorePath();
+        var stored = Directory.GetFiles(store);
 
         await Assert.ThrowsAsync<Domain.Exceptions.StorageOutOfSpaceException>(() => _service.ArchiveFile(Item(source), new Progress(), _key));
-        Assert.Empty(Directory.GetFiles(_services.GetRequiredService<IFileService>().GetStorePath()));
+        Assert.Equal(stored, Directory.GetFiles(store));
     }
 
     [Fact]
@@ -107,6 +110,59 @@ public class SecureFolderTests : IDisposable
         Assert.Equal(root.Id, fileItems.Single(f => f.Name == "top.txt").RootFolderId);
         Assert.Equal(root.Id, sub.RootFolderId);
         Assert.False(_service.HasAnyQueuedItem());
+    }
+
+    [Fact]
+    public async Task TwoFolderImportsStartedTogether_BothLand()
+    {
+        async Task<List<SecureFolderItem>> Import(string name)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(_dir, name));
+            for (var i = 0; i < 20; i++) File.WriteAllText(Path.Combine(folder.FullName, $"{i}.txt"), name);
+            var (folders, files, _) = await _service.GenerateUploadQueue(Item(folder.FullName), _key, Guid.NewGuid(), null);
+            var items = _service.ArchiveFolders(folders);
+            await foreach (var item in _service.ArchiveFiles(files, new Progress(), _key, true))
+                items.Add(item);
+            return items;
+        }
+
+        var imports = await Task.WhenAll(Task.Run(() => Import("first")), Task.Run(() => Import("second")));
+
+        Assert.All(imports, items => Assert.Equal(21, items.Count));
+        Assert.All(imports.SelectMany(i => i).Where(i => !i.IsFolder), i => Assert.True(File.Exists(_services.GetRequiredService<IFileService>().GetArchivedItemUrl(i))));
+        Assert.False(_service.HasAnyQueuedItem());
+    }
+
+    [Fact]
+    public async Task ClearQueuedItems_LeavesNothingQueuedForANewContext()
+    {
+        await _service.GenerateUploadQueue(Item(Directory.CreateDirectory(Path.Combine(_dir, "queued")).FullName), _key, Guid.NewGuid(), null);
+
+        _service.ClearQueuedItems();
+
+        using var restarted = BuildServices(Path.Combine(_dir, "queue.db"));
+        Assert.False(NewService(restarted).HasAnyQueuedItem());
+    }
+
+    [Fact]
+    public async Task EditSavedWithBackupOff_KeepsTheManifestOnDiskInStepWithTheArchive()
+    {
+        var item = await _service.ArchiveFile(Item(WriteSource("edit.txt", "first"u8.ToArray())), new Progress(), _key);
+        await _service.WriteManifestAsync(new SecureFolderManifest { Items = { item } }, _key);
+        var watcher = Fake<IFileWatcherStore>();
+        var phone = Fake<IPhoneService>(("GetSecureFolderKey", () => Task.FromResult(new GetSecureFolderKeyResponse { Data = new() { Key = Convert.ToBase64String(_key) } })));
+        var editing = NewService(_services, phone, watcher);
+        await editing.GetStorageConsumptionAsync();
+        await editing.ReadManifest(_key, new SecureFolderManifest());
+
+        var edited = WriteSource("edit.txt", "second, longer"u8.ToArray());
+        var archive = _services.GetRequiredService<IFileService>().GetArchivedItemUrl(item);
+        await ((Func<string, string, bool, Task>)LastArgs(watcher, "add_FileChanged")![0]!)(edited, archive, false);
+
+        var restarted = NewService(_services);
+        var saved = (await restarted.ReadManifest(_key, new SecureFolderManifest())).Items.Single();
+        Assert.Equal(new FileInfo(archive).Length, saved.Size);
+        Assert.Equal("second, longer", File.ReadAllText(await restarted.UnArchiveFile(saved, _key, Directory.CreateTempSubdirectory().FullName)));
     }
 
     [Fact]
@@ -158,11 +214,11 @@ public class SecureFolderTests : IDisposable
         return bytes;
     }
 
-    /// <summary>With no phone: these tests hand the key in.</summary>
-    private static SecureFolderService NewService(IServiceProvider s) =>
-        new(null!, s.GetRequiredService<ICompressionService>(), s.GetRequiredService<IBackupService>(),
+    /// <summary>With no phone unless one is given: these tests hand the key in.</summary>
+    private static SecureFolderService NewService(IServiceProvider s, IPhoneService phone = null!, IFileWatcherStore watcher = null!) =>
+        new(phone, s.GetRequiredService<ICompressionService>(), s.GetRequiredService<IBackupService>(),
             s.GetRequiredService<IFileService>(), s.GetRequiredService<INotificationService>(), s.GetRequiredService<IUserService>(),
-            s.GetRequiredService<IFileWatcherStore>(), s.GetRequiredService<IWindowsNotificationService>(), s.GetRequiredService<ILogger>(),
+            watcher ?? s.GetRequiredService<IFileWatcherStore>(), s.GetRequiredService<IWindowsNotificationService>(), s.GetRequiredService<ILogger>(),
             s, s.GetRequiredService<ICredentialService>(), s.GetRequiredService<IMessageRequestFactory>(), s.GetRequiredService<ILocalizationFactory>());
 
     /// <summary>

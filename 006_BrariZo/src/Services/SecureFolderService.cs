@@ -900,8 +900,9 @@ public class SecureFolderService : ISecureFolderService
                 existingFile.CRC = (uint?)crc32.GetCrc32(readStream);
             }
             var base64File = Convert.ToBase64String(fileBytes);
-            await _backupService.UpdateFile(fileOut, existingFile.RemoteId);
-            WriteManifestAsync(_manifest, key);
+            if (_backupService.GetBackupStatus())
+                await _backupService.UpdateFile(fileOut, existingFile.RemoteId);
+            await WriteManifestAsync(_manifest, key);
             FileChanged(oldSize, fileBytes.Length);
         }
         catch
@@ -1193,6 +1194,8 @@ public class SecureFolderService : ISecureFolderService
         var queuedFolderRepository = GetQueuedFolderRepository();
         GetQueuedFileRepository().RemoveAll();
         queuedFolderRepository.RemoveAll();
+        GetQueuedFileRepository().SaveChanges();
+        queuedFolderRepository.SaveChanges();
     }
 
     /// <summary>

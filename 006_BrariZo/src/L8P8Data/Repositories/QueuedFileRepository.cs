@@ -11,7 +11,7 @@ public class QueuedFileRepository : QueuedItemRepository<QueuedFile>, IQueuedFil
     /// <summary>
     /// Each row gets a new Id; Length is the source file's size, which GenerateUploadQueue sums.
     /// </summary>
-    public async Task<QueuedFile> Add(string name, string fullName, Guid? parentId, Guid transactionId)
+    public Task<QueuedFile> Add(string name, string fullName, Guid? parentId, Guid transactionId)
     {
         var queuedFile = new QueuedFile
         {
@@ -22,7 +22,6 @@ public class QueuedFileRepository : QueuedItemRepository<QueuedFile>, IQueuedFil
             TransactionId = transactionId,
             Length = new FileInfo(fullName).Length
         };
-        await _context.QueuedFiles.AddAsync(queuedFile);
-        return queuedFile;
+        return Add(queuedFile);
     }
 }

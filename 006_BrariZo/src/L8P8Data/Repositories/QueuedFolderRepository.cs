@@ -11,7 +11,7 @@ public class QueuedFolderRepository : QueuedItemRepository<QueuedFolder>, IQueue
     /// <summary>
     /// Each row gets a new Id, which the folder's sub-items use as their ParentId.
     /// </summary>
-    public async Task<QueuedFolder> Add(string name, Guid? parentId, Guid transactionId)
+    public Task<QueuedFolder> Add(string name, Guid? parentId, Guid transactionId)
     {
         var queuedFolder = new QueuedFolder
         {
@@ -20,7 +20,6 @@ public class QueuedFolderRepository : QueuedItemRepository<QueuedFolder>, IQueue
             ParentId = parentId,
             TransactionId = transactionId
         };
-        await _context.QueuedFolders.AddAsync(queuedFolder);
-        return queuedFolder;
+        return Add(queuedFolder);
     }
 }

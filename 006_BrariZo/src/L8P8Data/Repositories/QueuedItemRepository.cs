@@ -4,7 +4,8 @@ namespace L8P8Data.Repositories;
 
 /// <summary>
 /// What the file and folder queues share over their table. Delete and RemoveAll only stage
-/// changes; SaveChanges writes them.
+/// changes; SaveChanges writes them. Imports run at the same time over the one context, so each
+/// call holds it alone.
 /// </summary>
 public abstract class QueuedItemRepository<T> where T : QueuedItem
 {
@@ -15,19 +16,25 @@ public abstract class QueuedItemRepository<T> where T : QueuedItem
         _context = context;
     }
 
+    protected Task<T> Add(T queuedItem)
+    {
+        lock (_context) _context.Set<T>().Add(queuedItem);
+        return Task.FromResult(queuedItem);
+    }
+
     public void Delete(T queuedItem)
     {
-        _context.Set<T>().Remove(queuedItem);
+        lock (_context) _context.Set<T>().Remove(queuedItem);
     }
 
     public void RemoveAll()
     {
-        _context.Set<T>().RemoveRange(_context.Set<T>());
+        lock (_context) _context.Set<T>().RemoveRange(_context.Set<T>());
     }
 
     public void SaveChanges()
     {
-        _context.SaveChanges();
+        lock (_context) _context.SaveChanges();
     }
 
     public IQueryable<T> GetAll()
