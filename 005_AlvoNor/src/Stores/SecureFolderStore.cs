@@ -29,6 +29,7 @@ internal class SecureFolderStore : ISecureFolderStore
     private readonly IBackupService _backupService;
     private readonly IPhoneService _phoneService;
     private readonly IFileService _fileService;
+    private readonly IUserService _userService;
     private readonly IIconStore _iconStore;
     private readonly ISettingsService _settingsService;
     private readonly IMessageRequestFactory _messageRequestFactory;
@@ -41,7 +42,7 @@ internal class SecureFolderStore : ISecureFolderStore
     private readonly List<ItemProcessingProgressModel> _backupUploads = new();
 
     public SecureFolderStore(ISecureFolderService secureFolderService, IBackupService backupService,
-        IPhoneService phoneService, IFileService fileService, IIconStore iconStore, ISettingsService settingsService,
+        IPhoneService phoneService, IFileService fileService, IUserService userService, IIconStore iconStore, ISettingsService settingsService,
         IMessageRequestFactory messageRequestFactory, INotificationService notificationService,
         ILocalizationFactory localizationFactory, IModalService modalService, ILogger logger)
     {
@@ -49,6 +50,7 @@ internal class SecureFolderStore : ISecureFolderStore
         _backupService = backupService;
         _phoneService = phoneService;
         _fileService = fileService;
+        _userService = userService;
         _iconStore = iconStore;
         _settingsService = settingsService;
         _messageRequestFactory = messageRequestFactory;
@@ -111,8 +113,11 @@ internal class SecureFolderStore : ISecureFolderStore
 
     private async Task Unlock(byte[] key)
     {
+        // A later start has the user's id stored from pairing.
+        await _userService.InitializeUser();
         await CheckIfLocalAppDataFolderAndStoreCreated();
         var defaultManifest = new SecureFolderManifest();
+        var brokenManifest = false;
         try
         {
             Manifest = await _secureFolderService.ReadManifest(key, defaultManifest);
@@ -123,11 +128,12 @@ internal class SecureFolderStore : ISecureFolderStore
             // unreadable one.
             _logger.Log(ex);
             Manifest = defaultManifest;
-            BrokenFileFound?.Invoke();
+            brokenManifest = true;
         }
 
         _secureFolderService.ClearPartiallyUploadedFiles();
-        if ((await _secureFolderService.ClearGhostFiles()).Count > 0)
+        var brokenFiles = await _secureFolderService.CheckManifest();
+        if (brokenFiles.Count > 0)
         {
             await SaveManifest(key);
         }
@@ -139,6 +145,11 @@ internal class SecureFolderStore : ISecureFolderStore
         Unlocked = true;
         // Listeners swap the window's state, so they run on the UI thread.
         Application.Current.Dispatcher.Invoke(() => SecureFolderUnlocked?.Invoke());
+        // Raised once the unlocked state listens.
+        if (brokenManifest)
+            BrokenFileFound?.Invoke();
+        else if (brokenFiles.Count > 0)
+            Application.Current.Dispatcher.Invoke(() => _modalService.OpenTamperedFilesModal(brokenFiles));
 
         await InitUsedCloudStorages();
         if (_backupService.GetBackupStatus())
@@ -914,6 +925,8 @@ internal class SecureFolderStore : ISecureFolderStore
                 filesProgress.ResetProgress();
                 Manifest.Items.Add(file);
                 addedFiles.Add(file);
+                // Saved as each file lands, so an interrupted import keeps what finished.
+                await SaveManifest(key);
             }
             progress.SetProgressState(ProgressState.Completed);
         }
@@ -1031,10 +1044,19 @@ internal class SecureFolderStore : ISecureFolderStore
     public async Task<bool> ExportItems(Guid[] ids, string exportPath, byte[] key)
     {
         var items = ids.Select(GetSecureFolderItemById).Where(i => i != null).ToList();
-        foreach (var item in items)
+        try
         {
-            if (!await Export(item, exportPath, key))
-                return false;
+            foreach (var item in items)
+            {
+                if (!await Export(item, exportPath, key))
+                    return false;
+            }
+        }
+        catch (Exception ex)
+        {
+            _logger.Log(ex);
+            _notificationService.Error(_localizationFactory.GetDownloadFailedErrorMessage());
+            return false;
         }
 
         if (items.All(i => i.IsFolder))
