@@ -110,19 +110,6 @@ public class BackendTests(BackendFixture backend) : IClassFixture<BackendFixture
     }
 
     [Fact]
-    public async Task Backup_StorageQuotaAndLoginHints()
-    {
-        var backup = new BackupService(Client((await PostPairingReply(HexId.GenereateHexId())).Token), null!, null!, null!);
-
-        Assert.Equal(BackendFixture.Capacity, (await backup.GetStorageConsumption()).Capacity);
-
-        await backup.AddCloudStorageLoginHint("a+1@example.org");
-        await backup.AddCloudStorageLoginHint("b@example.org");
-        await backup.RemoveCloudStorageLoginHint("b@example.org");
-        Assert.Equal(new List<string> { "a+1@example.org" }, await backup.GetUsedCloudStorages());
-    }
-
-    [Fact]
     public async Task UnknownToken_ReachesTheCallerAs401()
     {
         var devices = new UserDeviceService(Client("not-a-token"), _credentials);

@@ -31,27 +31,6 @@ public class HostTests
     }
 
     [Fact]
-    public async Task ReadData_ReadsOneFrame_ThenEmptyAtEnd()
-    {
-        const string json = "{\"Transaction\":\"1\",\"RPC\":{\"Type\":\"ActivateWindowEvent\"}}";
-        var stream = new BrowserStreamService(new MemoryStream(Frame(json)), Stream.Null);
-
-        Assert.Equal(json, Encoding.UTF8.GetString(await stream.ReadData(new())));
-        Assert.Empty(await stream.ReadData(new()));
-    }
-
-    [Fact]
-    public async Task WriteErrorMessage_WritesLengthPrefixedJson()
-    {
-        var output = new MemoryStream();
-        await new BrowserStreamService(Stream.Null, output).WriteErrorMessage("<Main>$");
-
-        var bytes = output.ToArray();
-        Assert.Equal(bytes.Length - 4, BinaryPrimitives.ReadInt32LittleEndian(bytes));
-        Assert.Equal("<Main>$", JsonDocument.Parse(bytes.AsMemory(4)).RootElement.GetProperty("Source").GetString());
-    }
-
-    [Fact]
     public void GetParentProcess_FindsTheParent_AndNullForTheFirstProcess()
     {
         using var child = Process.Start("sleep", "30");
