@@ -122,7 +122,7 @@ public class MessageService : IMessageService
             cancellationTokenSource.Cancel();
         }
 
-        return task.Result;
+        return await task;
     }
 
     /// <summary>
