@@ -1,11 +1,15 @@
+using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Windows;
 using System.Windows.Input;
 using AlvoNor.Commands;
+using AlvoNor.Interfaces;
 using AlvoNor.Properties;
 using AlvoNor.Services;
 using AlvoNor.Stores;
 using AlvoNor.ViewModels.AppStateViewModels;
 using AlvoNor.ViewModels.ModalViewModels;
+using BrariZo.Models;
 using BrariZo.Services;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -24,6 +28,7 @@ internal class AppViewModel : ViewModelBase
     private readonly IFileWatcherStore _fileWatcherStore;
 
     private readonly IModalService _modalService;
+    private readonly INotificationService _notificationService;
     
     private ViewModelBase? _currentStateViewModel = null;
     private readonly ISessionService _sessionService;
@@ -37,7 +42,9 @@ internal class AppViewModel : ViewModelBase
         ISessionService sessionService,
         IBackupService backupService,
         IModalService modalService,
-        IFileWatcherStore fileWatcherStore
+        IFileWatcherStore fileWatcherStore,
+        INotificationService notificationService,
+        ICloseNotificationCommand closeNotificationCommand
         )
     {
         _modalService = modalService;
@@ -53,6 +60,10 @@ internal class AppViewModel : ViewModelBase
         _secureFolderStore = secureFolderStore;
         _secureFolderStore.SecureFolderUnlocked += SetUnlockedState;
         _secureFolderStore.SecureFolderLocked += SetLockedState;
+        _notificationService = notificationService;
+        _notificationService.NotificationAdded += OnNotificationAdded;
+        _notificationService.NotificationRemoved += OnNotificationRemoved;
+        CloseNotification = closeNotificationCommand;
         _sessionService = sessionService;
 
         // A paired install restores its session; an unpaired one has backup turned off, so no
@@ -81,6 +92,10 @@ internal class AppViewModel : ViewModelBase
     }
 
     public bool Paired { get; set; }
+
+    /// <summary>Shown over every state, pairing and locked as well as unlocked.</summary>
+    public ObservableCollection<NotificationModel> Notifications { get; } = new();
+    public ICloseNotificationCommand CloseNotification { get; }
 
     public ICommand OpenBackgroundProcesses
     {
@@ -196,9 +211,17 @@ internal class AppViewModel : ViewModelBase
         _secureFolderStore.SecureFolderUnlocked -= SetUnlockedState;
         _secureFolderStore.SecureFolderLocked -= SetLockedState;
         _logoutCommand.LoggedOut -= OnLoggedOut;
+        _notificationService.NotificationAdded -= OnNotificationAdded;
+        _notificationService.NotificationRemoved -= OnNotificationRemoved;
         
         base.Dispose();
     }
+
+    private void OnNotificationAdded(NotificationModel notification) =>
+        Application.Current.Dispatcher.Invoke(() => Notifications.Add(notification));
+
+    private void OnNotificationRemoved(NotificationModel notification) =>
+        Application.Current.Dispatcher.Invoke(() => Notifications.Remove(notification));
 
     private void OnLoggedOut()
     {

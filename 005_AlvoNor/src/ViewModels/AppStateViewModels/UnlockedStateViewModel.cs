@@ -17,7 +17,7 @@ namespace AlvoNor.ViewModels.AppStateViewModels;
 
 /// <summary>
 /// State of an unlocked app: the main screen (secure folder, search, settings), the modal on top,
-/// the folder tree, notifications, import and backup progress, Safe Sync, lock and logout, and the
+/// the folder tree, import and backup progress, Safe Sync, lock and logout, and the
 /// inactivity lock countdown.
 /// </summary>
 internal class UnlockedStateViewModel : ViewModelBase
@@ -28,7 +28,6 @@ internal class UnlockedStateViewModel : ViewModelBase
     private readonly ISecureFolderStore _secureFolderStore;
     private readonly ISecureFolderService _secureFolderService;
     private readonly IBackupService _backupService;
-    private readonly INotificationService _notificationService;
     private readonly ITutorialFlagStore _tutorialFlagStore;
     private readonly ActivityWatcher _activityWatcher;
     private readonly IFileWatcherStore _fileWatcherStore;
@@ -51,8 +50,8 @@ internal class UnlockedStateViewModel : ViewModelBase
 
     public UnlockedStateViewModel(IMainNavigationStore mainNavigationStore, IModalStack modalStack, IModalService modalService,
         ISecureFolderStore secureFolderStore, ISecureFolderService secureFolderService, IBackupService backupService,
-        INotificationService notificationService, ITutorialFlagStore tutorialFlagStore, ActivityWatcher activityWatcher, IFileWatcherStore fileWatcherStore,
-        ForceLockCommand forceLockCommand, IOpenItemCommand openItemCommand, ICloseNotificationCommand closeNotificationCommand,
+        ITutorialFlagStore tutorialFlagStore, ActivityWatcher activityWatcher, IFileWatcherStore fileWatcherStore,
+        ForceLockCommand forceLockCommand, IOpenItemCommand openItemCommand,
         INavigateCommand<SecureFolderViewModel, IMainNavigationStore> navigateSecureFolderCommand,
         INavigateCommand<SearchResultViewModel, IMainNavigationStore> navigateSearchCommand,
         INavigateCommand<SettingsViewModel, IMainNavigationStore> navigateSettingsCommand)
@@ -63,22 +62,18 @@ internal class UnlockedStateViewModel : ViewModelBase
         _secureFolderStore = secureFolderStore;
         _secureFolderService = secureFolderService;
         _backupService = backupService;
-        _notificationService = notificationService;
         _tutorialFlagStore = tutorialFlagStore;
         _activityWatcher = activityWatcher;
         _fileWatcherStore = fileWatcherStore;
         _forceLockCommand = forceLockCommand;
         _navigateSearchCommand = navigateSearchCommand;
         OpenItem = openItemCommand;
-        CloseNotification = closeNotificationCommand;
         NavigateSecureFolderCommand = navigateSecureFolderCommand;
         NavigateSettingsCommand = navigateSettingsCommand;
 
         // Every handler added here is removed in Dispose.
         _mainNavigationStore.CurrentViewModelChanged += OnCurrentViewModelChanged;
         _modalStack.CurrentModalChanged += OnCurrentModalChanged;
-        _notificationService.NotificationAdded += OnNotificationAdded;
-        _notificationService.NotificationRemoved += OnNotificationRemoved;
         _secureFolderStore.ItemUploadStarted += OnItemUploadStarted;
         _secureFolderStore.ItemBackupUploadStarted += OnItemBackupUploadStarted;
         _secureFolderStore.FoldersAdded += OnFoldersChanged;
@@ -106,9 +101,7 @@ internal class UnlockedStateViewModel : ViewModelBase
 
     /// <summary>Opens a folder of the tree (a NavFolderModel) in the secure folder view.</summary>
     public IOpenItemCommand OpenItem { get; }
-    public ICloseNotificationCommand CloseNotification { get; }
 
-    public ObservableCollection<NotificationModel> Notifications { get; } = new();
     public ObservableCollection<ItemProcessingProgressModel> Imports { get; } = new();
     public ObservableCollection<ItemProcessingProgressModel> Backups { get; } = new();
 
@@ -171,9 +164,30 @@ internal class UnlockedStateViewModel : ViewModelBase
         _secureFolderStore.Search(value);
     });
 
-    public ICommand Lock => _lock ??= new RelayCommand(_ => _forceLockCommand.Execute(null));
+    public ICommand Lock => _lock ??= new RelayCommand(_ =>
+    {
+        if (RunningWork() is { } work)
+            _modalService.OpenForceLockModal((ForceLockCase)work);
+        else
+            _forceLockCommand.Execute(null);
+    });
 
-    public ICommand OpenLogoutModal => _openLogoutModal ??= new RelayCommand(_ => _modalService.OpenLogoutModal());
+    public ICommand OpenLogoutModal => _openLogoutModal ??= new RelayCommand(_ =>
+    {
+        if (RunningWork() is { } work)
+            _modalService.OpenForceLogoutModal((ForceLogoutCase)work);
+        else
+            _modalService.OpenLogoutModal();
+    });
+
+    /// <summary>
+    /// The work a lock or logout would stop, checked as AppViewModel.CheckAndCloseApp does: backup
+    /// over upload, upload over file edit; null when none runs.
+    /// </summary>
+    private CloseAppCase? RunningWork() =>
+        _secureFolderStore.HasBackupProcess() ? CloseAppCase.BackupProcess
+        : _secureFolderStore.HasUploadingProcess() ? CloseAppCase.UploadProcess
+        : _fileWatcherStore.HasRunningProcess() ? CloseAppCase.FileEdit : null;
 
     public ICommand ToggleSafeSync => _toggleSafeSync ??= new RelayCommand(_ =>
     {
@@ -232,12 +246,6 @@ internal class UnlockedStateViewModel : ViewModelBase
 
     private void OnCurrentModalChanged() => OnPropertyChanged(nameof(CurrentModalViewModel));
 
-    private void OnNotificationAdded(NotificationModel notification) =>
-        Application.Current.Dispatcher.Invoke(() => Notifications.Add(notification));
-
-    private void OnNotificationRemoved(NotificationModel notification) =>
-        Application.Current.Dispatcher.Invoke(() => Notifications.Remove(notification));
-
     private void OnItemUploadStarted(ItemProcessingProgressModel progress) =>
         Application.Current.Dispatcher.Invoke(() => Imports.Add(progress));
 
@@ -280,8 +288,6 @@ internal class UnlockedStateViewModel : ViewModelBase
     {
         _mainNavigationStore.CurrentViewModelChanged -= OnCurrentViewModelChanged;
         _modalStack.CurrentModalChanged -= OnCurrentModalChanged;
-        _notificationService.NotificationAdded -= OnNotificationAdded;
-        _notificationService.NotificationRemoved -= OnNotificationRemoved;
         _secureFolderStore.ItemUploadStarted -= OnItemUploadStarted;
         _secureFolderStore.ItemBackupUploadStarted -= OnItemBackupUploadStarted;
         _secureFolderStore.FoldersAdded -= OnFoldersChanged;
