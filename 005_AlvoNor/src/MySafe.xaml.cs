@@ -51,11 +51,11 @@ public partial class MainWindow : Window, IL8P8Window
     }
 
     /// <summary>
-    /// Shutdown closes the windows, so _MainWindow_Closing still runs its close check from here.
+    /// Closes the window, so _MainWindow_Closing decides: it keeps the app open while work runs.
     /// </summary>
     private void CloseButtonClick(object sender, RoutedEventArgs e)
     {
-        Application.Current.Shutdown();
+        Close();
     }
 
     private void _MainWindow_Closing(object sender, CancelEventArgs e)

@@ -31,11 +31,12 @@ internal static class UpdaterExtensions
 
     /// <summary>
     /// The check runs in the background, so only an available update, a failed download and an
-    /// unknown installer are shown, each in a message box.
+    /// unknown installer are shown, each in a message box. A finished download goes on to install,
+    /// as in the agent's updater.
     /// </summary>
     private class UpdaterUIFactory : IUIFactory, ICheckingForUpdates, IDownloadProgress
     {
-        public void Init(SparkleUpdater sparkle) { }
+        public void Init(SparkleUpdater sparkle) => sparkle.DownloadFinished += (_, _) => sparkle.ShowUpdateNeededUI(true);
         public void Shutdown(SparkleUpdater sparkle) { }
         public ICheckingForUpdates ShowCheckingForUpdates(SparkleUpdater sparkle) => this;
         public void ShowCannotDownloadAppcast(SparkleUpdater sparkle, string appcastUrl) { }

@@ -11,4 +11,13 @@ public partial class CancelProcessesModalView : UserControl
     {
         InitializeComponent();
     }
+
+    /// <summary>
+    /// The close button answers as "Continue uploading" does: the two-way IsOpen sets Tag back to
+    /// false.
+    /// </summary>
+    private void CloseModal(object sender, System.Windows.RoutedEventArgs e)
+    {
+        cancelUploadModal.IsOpen = false;
+    }
 }

@@ -10,7 +10,8 @@ public partial class LockTimerModal : UserControl
     }
 
     /// <summary>
-    /// Click handler of the modal's button; only hides the modal and changes no other state.
+    /// Click handler of the modal's button and close button; only hides the modal and changes no
+    /// other state.
     /// </summary>
     private void CloseModal(object sender, System.Windows.RoutedEventArgs e)
     {
