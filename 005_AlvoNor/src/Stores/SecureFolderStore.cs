@@ -936,7 +936,6 @@ internal class SecureFolderStore : ISecureFolderStore
         }
         finally
         {
-            await SaveManifest(key);
             added.AddRange(addedFiles);
             StoreSizeChanged?.Invoke(_secureFolderService.GetUsedStorageSize());
             ItemsChanged?.Invoke();
