@@ -199,6 +199,7 @@ public class SecureFolderService : ISecureFolderService
             var filePath = _fileService.GetArchivedItemUrl(item);
 
             queuedFile.UploadStarted = true;
+            queuedFileRepository.SaveChanges();
             CompressAndEncryptFile(queuedFile.FullName, filePath, progress, key);
             queuedFile.IsEncryptedAndCompressed = true;
             
