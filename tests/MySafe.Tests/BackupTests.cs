@@ -20,6 +20,7 @@ namespace MySafe.Tests;
 /// Cloud backup through 006's BackupService and SecureFolderService, with the plugin wrapped in
 /// CloudStoragePluginProxy as the app's provider does, over the Google Drive stand-in in a temp folder.
 /// </summary>
+[Collection("Manifest")]
 public class BackupTests : IDisposable
 {
     /// <summary>The backend: answers every call with a storage consumption and records it.</summary>

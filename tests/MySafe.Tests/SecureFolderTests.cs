@@ -21,6 +21,7 @@ namespace MySafe.Tests;
 /// The secure-folder jobs through SecureFolderService as the app joins it, with backup off and the
 /// phone's key passed in directly.
 /// </summary>
+[Collection("Manifest")]
 public class SecureFolderTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("securefolder").FullName;
