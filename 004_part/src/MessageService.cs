@@ -82,7 +82,7 @@ public class MessageService
 
     /// <summary>
     /// One message per connection, as the agent's pipe server reads it. The agent closes its end
-    /// when done and answers only RPCs it doesn't know (by echoing them); such a reply goes to the
+    /// when done and answers only RPCs it doesn't know (with an ErrorResponseRPC); such a reply goes to the
     /// browser. Reading to the end also keeps the pipe open until the agent has read the message.
     /// </summary>
     private async Task SendToAgent(byte[] message, CancellationToken cancellationToken)

@@ -136,8 +136,10 @@ internal static class NamedPipeServer
     private static async Task ServerLoop()
     {
         // Each pass runs one connection from accept to dispose, then goes back to waiting;
-        // StopServer clears Running to end the loop.
-        while(Running)
+        // StopServer clears Running to end the loop; a restart cancels this loop's token, so the
+        // old loop ends and only the new one serves the pipe.
+        var token = _cancelToken!.Token;
+        while(Running && !token.IsCancellationRequested)
         {
             // Ensure the timeout pipe is disposed off
             DisposeTimeout(false);
@@ -154,14 +156,14 @@ internal static class NamedPipeServer
 
                 // Don't delay the loop if the service has been cancelled, this either means
                 // we're stopping the application, or the application is restarting the service.
-                if (!Running || _cancelToken == null)
+                if (!Running || token.IsCancellationRequested)
                 {
                     return;
                 }
 
                 // The 5 second pause keeps a failing start from spinning, and the token cuts the
                 // pause short when the server stops.
-                await Task.Delay(EXCEPTION_DELAY_MS, _cancelToken.Token);
+                await Task.Delay(EXCEPTION_DELAY_MS, token);
             }
 
             // A short pause between connections gives the old pipe instance time to release before
@@ -221,9 +223,9 @@ internal static class NamedPipeServer
 
             // Now that we've connected, create a server timeout, to ensure we do not keep the
             // tube open when there is no host discovered.
-            _timeoutToken = new CancellationTokenSource();
+            _timeoutToken = CancellationTokenSource.CreateLinkedTokenSource(_cancelToken.Token);
             // The connection is given at most 30 seconds so a quiet host cannot hold the only pipe
-            // instance.
+            // instance; the read observes it, and stopping the server cancels it too.
             _timeoutToken.CancelAfter(TimeSpan.FromSeconds(30));
 
             // Read the request from the client and respond.
@@ -237,7 +239,7 @@ internal static class NamedPipeServer
                 // IsMessageComplete joins messages larger than the 1024-byte buffer.
                 do
                 {
-                    var bytesRead = await server.ReadAsync(buffer, 0, buffer.Length);
+                    var bytesRead = await server.ReadAsync(buffer, 0, buffer.Length, _timeoutToken.Token);
 
                     await ms.WriteAsync(buffer, 0, bytesRead);
                 }
@@ -245,7 +247,7 @@ internal static class NamedPipeServer
 
                 messageBytes = ms.ToArray();
             }
-            catch (TaskCanceledException)
+            catch (OperationCanceledException)
             {
                 return;
             }
@@ -297,13 +299,10 @@ internal static class NamedPipeServer
                         await ActivateWindowAsync(_cancelToken!.Token);
                         return;
                     default:
-                        new AgentMessage<ErrorResponseRPC>(
+                        // The host gets an error response under the request's transaction.
+                        await WriteSuccessResponse(server, new AgentMessage<ErrorResponseRPC>(
                             messageGeneric.Transaction,
-                            new ErrorResponseRPC());
-
-                        // The original bytes are sent back unchanged, so the host gets its own
-                        // message echoed.
-                        await WriteSuccessResponse(server, messageBytes, _cancelToken!.Token);
+                            new ErrorResponseRPC()), _cancelToken!.Token);
                         return;
                 }
             }
