@@ -27,10 +27,11 @@ internal class Program
             
             // Disconnects the browser and stops the local server even if the process exits without
             // leaving the loop.
-            AppDomain.CurrentDomain.ProcessExit += async (sender, e) =>
+            // The handler waits for both, since the process ends as soon as it returns.
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
             {
                 Logger.Log("App Closed by: " + sender);
-                await DisconnectClient();
+                DisconnectClient().GetAwaiter().GetResult();
             };
 
             while (!parentProcess.HasExited)
