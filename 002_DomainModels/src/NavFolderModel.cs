@@ -178,9 +178,9 @@ namespace Domain.Models
                 folder.Clear();
             }
 
-            OnPropertyChanged("HasSubfolders");
-
             NavFolders.Clear();
+
+            OnPropertyChanged("HasSubfolders");
         }
 
         /// <summary>
