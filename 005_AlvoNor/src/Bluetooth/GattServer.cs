@@ -551,17 +551,17 @@ namespace AlvoNor.Bluetooth
 
                         DeviceConnected?.Invoke(_serviceProvider, args.Session);
 
-                        // Runs before the processed notification below, so the next request's
-                        // device, transaction and signature notifications (and its 30-second wait)
-                        // happen first; the true notification is only sent once that wait ends or
-                        // is cancelled.
-                        await DequeueRequestAsync();
-
                         // Do notify to let the listening App know that the request has been processed. 
                         if (_processedCharacteristic != null)
                         {
                             await _processedCharacteristic.NotifyValueAsync(GetBoolBuffer(true));
                         }
+
+                        // The write is answered, so its deferral is released before the next
+                        // request's notifications and 30-second wait.
+                        deferral.Complete();
+
+                        await DequeueRequestAsync();
                     }
                 }
                 else if (writeRequest.Option == GattWriteOption.WriteWithResponse)
