@@ -485,10 +485,8 @@ namespace AlvoNor.Bluetooth
 
                     AdvertisementAborted?.Invoke(sender, args.Error);
 
-                    // Restarts the chain with the next queued item; with an empty queue this stops
-                    // the server and clears state.
-                    await DequeueRequestAsync();
-
+                    // The active request keeps its pending 30-second wait; when it ends, the chain
+                    // raises RequestTimeout and restarts advertising with the next queued item.
                     break;
 
                 case GattServiceProviderAdvertisementStatus.Stopped:
