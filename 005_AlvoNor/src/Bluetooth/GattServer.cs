@@ -373,11 +373,12 @@ namespace AlvoNor.Bluetooth
         private static async Task ContinueDequeueAfterDelay()
         {
             CancelContinueToken();
-            _continueToken = new CancellationTokenSource();
+            CancellationTokenSource token = new();
+            _continueToken = token;
 
             try
             {
-                await Task.Delay(REQUEST_TIMEOUT_MS, _continueToken.Token);
+                await Task.Delay(REQUEST_TIMEOUT_MS, token.Token);
             }
             catch(TaskCanceledException)
             {
@@ -387,9 +388,13 @@ namespace AlvoNor.Bluetooth
             }
 
             // The source is released here because it was never cancelled; leaving it set would
-            // make the next CancelContinueToken cancel an already finished delay.
-            _continueToken.Dispose();
-            _continueToken = null;
+            // make the next CancelContinueToken cancel an already finished delay. If a newer
+            // dequeue or Stop has already replaced or cleared it, that one has taken over.
+            if (Interlocked.CompareExchange(ref _continueToken, null, token) != token)
+            {
+                return;
+            }
+            token.Dispose();
 
             // If ActiveRequest is null the handlers receive a default BleRequest rather than no
             // value.
