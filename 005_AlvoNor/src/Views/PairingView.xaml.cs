@@ -103,7 +103,7 @@ namespace AlvoNor.Views
         }
         /// <summary>
         /// Waits for the phone's reply to the current session's nonce, and starts a new wait
-        /// whenever one faults.
+        /// whenever one faults while polling.
         /// </summary>
         private void LongPoll()
         {
@@ -112,11 +112,15 @@ namespace AlvoNor.Views
             longPollTask = WebService.GetPairingResponse(serviceUrl, pairingSession.Nonce);
             longPollTask.ContinueWith(async (prt) =>
             {
-                // A faulted request is retried immediately with no delay or limit, and this check
-                // runs before the polling flag is tested.
+                // A faulted request is retried after a 5-second pause, so a failing server is not
+                // hammered, and only while polling has not been cancelled.
                 if (prt.IsFaulted)
                 {
-                    LongPoll();
+                    await Task.Delay(5000);
+                    if (polling)
+                    {
+                        LongPoll();
+                    }
                     return;
                 }
 
