@@ -53,8 +53,8 @@ internal class SafeDeviceListViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Retries with no delay or limit until the device list loads; async void, so exceptions never
-    /// reach the caller.
+    /// Retries every 5 seconds, with no limit, until the device list loads; async void, so
+    /// exceptions never reach the caller.
     /// </summary>
     private async void InitializeList()
     {
@@ -69,6 +69,9 @@ internal class SafeDeviceListViewModel : ViewModelBase
             catch
             {
                 UpdatingDeviceList = true;
+                // The pause keeps a failing service from being asked again at once, which would
+                // spin on the UI thread.
+                await Task.Delay(5000);
             }
         }
     }
