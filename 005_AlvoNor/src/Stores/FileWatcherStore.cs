@@ -7,7 +7,7 @@ namespace AlvoNor.Stores
 {
     /// <summary>
     /// Tracks files opened in external apps and blocks copies of protected files on fixed drives;
-    /// one shared lock guards the exit, rename and stop-watching paths.
+    /// one shared lock guards the exit, rename, change and stop-watching paths.
     /// </summary>
     internal class FileWatcherStore : IFileWatcherStore
     {
@@ -48,20 +48,21 @@ namespace AlvoNor.Stores
         }
 
         /// <summary>
-        /// Kills every opened app before unhooking its exit handler, so tracked apps end with the
-        /// vault session.
+        /// Unhooks each opened app's exit handler before killing it, so tracked apps end with the
+        /// vault session without OnExit running for them. The copies are walked because an app
+        /// that exited by itself may still be handled by OnExit on another thread.
         /// </summary>
         public void StopAll()
         {
-            foreach (var kp in _processes)
+            foreach (var kp in _processes.ToList())
             {
+                kp.Value.Exited -= OnExit;
                 kp.Value.Kill();
                 var fileWatcher = kp.Key;
-                kp.Value.Exited -= OnExit;
                 fileWatcher.Changed -= OnChanged;
                 fileWatcher.Dispose();
             }
-            foreach (var fw in _fileWatchers)
+            foreach (var fw in _fileWatchers.ToList())
             {
                 fw.Value.Renamed -= OnRenamed;
                 fw.Value.Dispose();
@@ -214,7 +215,12 @@ namespace AlvoNor.Stores
                 // Gives the app a second to release the file before the watcher is torn down.
                 Thread.Sleep(1000);
                 fp = (Process)sender;
-                watcher = _processes.First(kp => kp.Value == fp).Key;
+                // StopAll may have cleared the app while this handler waited; nothing is left to do.
+                watcher = _processes.FirstOrDefault(kp => kp.Value == fp).Key;
+                if (watcher == null)
+                {
+                    return;
+                }
                 watcher.Changed -= OnChanged;
                 watcher.Dispose();
                 try
@@ -241,13 +247,21 @@ namespace AlvoNor.Stores
                         // last edit is saved from the working copy first.
                         Task.Run(async () =>
                         {
-                            if (_fileChangedTasks.TryGetValue(watcher, out Task fileChangedTask))
+                            Task fileChangedTask;
+                            lock (obj)
+                            {
+                                _fileChangedTasks.TryGetValue(watcher, out fileChangedTask);
+                            }
+                            if (fileChangedTask != null)
                             {
                                 await fileChangedTask;
                             }
 
-                            _fileChangedTaskCancelationTokens.Remove(watcher);
-                            _fileChangedTasks.Remove(watcher);
+                            lock (obj)
+                            {
+                                _fileChangedTaskCancelationTokens.Remove(watcher);
+                                _fileChangedTasks.Remove(watcher);
+                            }
 
                             var file = Path.Combine(watcher.Path, watcher.Filter);
                             try
@@ -270,47 +284,62 @@ namespace AlvoNor.Stores
         async void OnChanged(object source, FileSystemEventArgs e)
         {
             var watcher = source as FileSystemWatcher;
+            Process fp;
 
-            // A change event can arrive after the process exited; such a watcher is just disposed.
-            if (!_processes.ContainsKey(watcher))
+            // Change events arrive on several pool threads, so the shared dictionaries are only
+            // touched under the lock.
+            lock (obj)
             {
-                watcher.Changed -= OnChanged;
-                watcher.Dispose();
-                _fileWatchers.Remove(watcher.Path);
-                return;
+                // A change event can arrive after the process exited; such a watcher is just disposed.
+                if (!_processes.TryGetValue(watcher, out fp))
+                {
+                    watcher.Changed -= OnChanged;
+                    watcher.Dispose();
+                    _fileWatchers.Remove(watcher.Path);
+                    return;
+                }
             }
-
-            var fp = _processes[watcher];
 
             if (e.ChangeType == WatcherChangeTypes.Changed)
             {
                 try
                 {
                     CancellationTokenSource cancelationTokenSource;
-                    // A save already running for this file is abandoned in favour of this newer
-                    // change, so rapid writes end in one notification.
-                    if (_fileChangedTaskCancelationTokens.TryGetValue(watcher, out cancelationTokenSource))
+                    lock (obj)
                     {
-                        cancelationTokenSource.Cancel();
-                        _fileChangedTaskCancelationTokens.Remove(watcher);
-                        _fileChangedTasks.Remove(watcher);
-                        cancelationTokenSource = new CancellationTokenSource();
-                    }
-                    else
-                    {
-                        cancelationTokenSource = new CancellationTokenSource();
+                        // A save already running for this file is abandoned in favour of this newer
+                        // change, so rapid writes end in one notification.
+                        if (_fileChangedTaskCancelationTokens.TryGetValue(watcher, out cancelationTokenSource))
+                        {
+                            cancelationTokenSource.Cancel();
+                            _fileChangedTaskCancelationTokens.Remove(watcher);
+                            _fileChangedTasks.Remove(watcher);
+                            cancelationTokenSource = new CancellationTokenSource();
+                        }
+                        else
+                        {
+                            cancelationTokenSource = new CancellationTokenSource();
+                        }
                     }
 
                     var task = FileChanged.Invoke(e.FullPath, fp.StartInfo.Arguments, Settings.Default.SaveChangesSilent);
 
-                    _fileChangedTaskCancelationTokens.Add(watcher, cancelationTokenSource);
-                    _fileChangedTasks.Add(watcher, task);
+                    // Set rather than added: a change on another thread may have stored its own
+                    // save for this watcher meanwhile.
+                    lock (obj)
+                    {
+                        _fileChangedTaskCancelationTokens[watcher] = cancelationTokenSource;
+                        _fileChangedTasks[watcher] = task;
+                    }
                     // Cancellation only stops waiting; the earlier FileChanged task itself keeps
                     // running.
                     await task.WaitAsync(cancelationTokenSource.Token);
 
-                    _fileChangedTasks.Remove(watcher);
-                    _fileChangedTaskCancelationTokens.Remove(watcher);
+                    lock (obj)
+                    {
+                        _fileChangedTasks.Remove(watcher);
+                        _fileChangedTaskCancelationTokens.Remove(watcher);
+                    }
 
                     _notificationService.Info(_localizationFactory.GetFileModifiedInfoMessage(e.Name));
                 }
