@@ -23,7 +23,10 @@ namespace AlvoNor.Stores
                 return bitmap;
             }
 
-            bitmap = Icon.ExtractAssociatedIcon(filePath).ToBitmap();
+            using (var icon = Icon.ExtractAssociatedIcon(filePath))
+            {
+                bitmap = icon.ToBitmap();
+            }
 
             fileIcons.Add(extension, bitmap);
 
@@ -39,16 +42,19 @@ namespace AlvoNor.Stores
                 return bitmap;
             }
 
-            // Creates an empty file with that name so the shell can resolve the icon for its
-            // extension, then deletes it.
-            var file = Path.Combine(Constants.LOCAL_APP_DATA_PATH, fileName);
+            // Creates an empty file under a fresh name with that extension so the shell can
+            // resolve the icon for it, then deletes it; the item name itself never becomes a path.
+            var file = Path.Combine(Constants.LOCAL_APP_DATA_PATH, Guid.NewGuid() + extension);
 
             using (var sw = new StreamWriter(file))
             {
 
             }
 
-            bitmap = Icon.ExtractAssociatedIcon(file).ToBitmap();
+            using (var icon = Icon.ExtractAssociatedIcon(file))
+            {
+                bitmap = icon.ToBitmap();
+            }
 
             fileIcons.Add(extension, bitmap);
 
