@@ -71,13 +71,18 @@ namespace AlvoNor.Services
         }
 
         /// <summary>
-        /// Only the timer handlers are detached; the PreProcessInput hook stays attached after
-        /// Dispose.
+        /// Stops both timers and detaches their handlers and the PreProcessInput hook, on the UI
+        /// dispatcher as it was attached.
         /// </summary>
         public void Dispose()
         {
+            StopTimer();
             _activityTimer.Tick -= OnInactivity;
             _lockTimer.Tick -= OnInactivityTimeout;
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                InputManager.Current.PreProcessInput -= OnActivity;
+            });
         }
 
         private void OnInactivity(object sender, EventArgs e)
