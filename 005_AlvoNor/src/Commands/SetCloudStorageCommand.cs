@@ -81,8 +81,8 @@ namespace AlvoNor.Commands
 		/// <param name="parameter">Parameter passed on to the storage initialization</param>
 		public override async void Execute(object parameter)
 		{
-			// Any failure while getting the key ends setup silently: nothing is logged and no
-			// notification is shown.
+			// Any failure while getting the key ends setup; it is logged and reported as the
+			// backup setup error, as InitializeNewStorageCommand does.
 			try
 			{
 				// The user's silent-toggle setting is passed as the key request's silent flag.
@@ -91,8 +91,10 @@ namespace AlvoNor.Commands
 
 				await _phoneService.GetSecureFolderKey(getSafeSyncRequest, isSilentToggled);
 			}
-			catch
+			catch (Exception ex)
 			{
+				_logger.Log(ex);
+				_notificationService.Error(_localizationFactory.GetSafeSyncOnErrorMessage());
 				return;
 			}
 
