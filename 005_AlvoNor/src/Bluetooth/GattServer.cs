@@ -490,8 +490,15 @@ namespace AlvoNor.Bluetooth
 
                     AdvertisementAborted?.Invoke(sender, args.Error);
 
-                    // The active request keeps its pending 30-second wait; when it ends, the chain
-                    // raises RequestTimeout and restarts advertising with the next queued item.
+                    // Restarts the chain with the next queued item; with an empty queue this stops
+                    // the server and clears state. An active request instead keeps its pending
+                    // 30-second wait; when it ends, the chain raises RequestTimeout and restarts
+                    // advertising with the next queued item.
+                    if (ActiveRequest == null)
+                    {
+                        await DequeueRequestAsync();
+                    }
+
                     break;
 
                 case GattServiceProviderAdvertisementStatus.Stopped:
