@@ -164,6 +164,10 @@ public class SecureFolderTests : IDisposable
         var saved = (await restarted.ReadManifest(_key, new SecureFolderManifest())).Items.Single();
         Assert.Equal(new FileInfo(archive).Length, saved.Size);
         Assert.Equal("second, longer", File.ReadAllText(await restarted.UnArchiveFile(saved, _key, Directory.CreateTempSubdirectory().FullName)));
+
+        // An edit that outgrows the remaining capacity leaves the stored archive as it was.
+        await ((Func<string, string, bool, Task>)LastArgs(watcher, "add_FileChanged")![0]!)(WriteSource("edit.txt", RandomBytes(Capacity)), archive, false);
+        Assert.Equal(saved.Size, new FileInfo(archive).Length);
     }
 
     [Fact]

@@ -880,7 +880,7 @@ public class SecureFolderService : ISecureFolderService
             var fileId = Guid.Parse(Path.GetFileNameWithoutExtension(fileOut));
             var existingFile = _manifest.Items.Find(i => i.Id == fileId);
             var oldSize = existingFile.Size;
-            if (existingFile.Size + _storageConsumption.Size > _storageConsumption.Capacity)
+            if (new FileInfo(tempOutput).Length - oldSize + _storageConsumption.Size > _storageConsumption.Capacity)
             {
                 File.Delete(tempOutput);
                 throw new StorageOutOfSpaceException();
