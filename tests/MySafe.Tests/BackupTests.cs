@@ -138,6 +138,11 @@ public class BackupTests : IDisposable
         item.RemoteId = null;
         Assert.Equal("hello", File.ReadAllText(await _folder.UnArchiveFile(item, _key, output)));
         Assert.Equal(remoteId, item.RemoteId);
+
+        // With the backup copy gone too, the failed restore reaches the caller.
+        await _plugin!.DeleteItem(remoteId!);
+        File.Delete(_files.GetArchivedItemUrl(item));
+        await Assert.ThrowsAsync<Domain.Exceptions.FileRestoreException>(() => _folder.UnArchiveFile(item, _key, output));
     }
 
     [Fact]

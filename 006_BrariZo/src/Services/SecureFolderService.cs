@@ -855,6 +855,7 @@ public class SecureFolderService : ISecureFolderService
         {
             _logger.Log(ex);
             _notificationService.Error(_localizationFactory.GetFailedToRestoreFileErrorMessage(item.Name));
+            throw;
         }
     }
 
