@@ -197,6 +197,10 @@ public class SecureFolderTests : IDisposable
         await _service.ArchiveFile(Item(WriteSource("y.txt", new byte[10])), new Progress(), _key);
         var wrongKey = _key.Select(b => (byte)~b).ToArray();
         await Assert.ThrowsAsync<BrokenFileException>(() => NewService(_services).ReadManifest(wrongKey, new SecureFolderManifest()));
+
+        // With an empty store, the unreadable manifest is just replaced by the empty default.
+        _service.ClearStore();
+        Assert.Empty((await NewService(_services).ReadManifest(_key, new SecureFolderManifest())).Items);
     }
 
     private const long Capacity = 1_000_000;

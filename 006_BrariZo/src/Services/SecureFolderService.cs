@@ -658,7 +658,7 @@ public class SecureFolderService : ISecureFolderService
 
             // In both fallback cases an empty default manifest replaces the unreadable one. If the
             // store folder still holds archived files, they can no longer be mapped, so
-            // BrokenFileException is raised.
+            // BrokenFileException is raised; otherwise the default manifest is returned.
             switch (nextStep)
             {
                 case 1:
@@ -676,7 +676,8 @@ public class SecureFolderService : ISecureFolderService
                             throw new BrokenFileException();
                     }
 
-                    break;
+                    if (File.Exists(archivedUnarchivedPath)) File.Delete(archivedUnarchivedPath);
+                    return _manifest;
                 }
                 case 2:
                 {
@@ -699,7 +700,8 @@ public class SecureFolderService : ISecureFolderService
                         }
                     }
 
-                    break;
+                    if (File.Exists(archivedUnarchivedPath)) File.Delete(archivedUnarchivedPath);
+                    return _manifest;
                 }
             }
         }
