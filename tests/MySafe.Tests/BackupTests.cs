@@ -120,6 +120,11 @@ public class BackupTests : IDisposable
         Assert.Equal(File.ReadAllBytes(_files.GetArchivedItemUrl(item)), Remote(item.GetFileName()));
         Assert.Equal(File.ReadAllBytes(_folder.GetManifestURL()), Remote("manifest.archive"));
         Assert.Equal(manifest.RemoteId, await _plugin.GetRemoteIdByName("manifest.archive"));
+
+        // A stale remote id is looked up again and the manifest still reaches the backup.
+        manifest.RemoteId = "stale";
+        await Import(manifest, "again");
+        Assert.Equal(File.ReadAllBytes(_folder.GetManifestURL()), Remote("manifest.archive"));
     }
 
     [Fact]

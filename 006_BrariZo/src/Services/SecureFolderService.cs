@@ -765,8 +765,9 @@ public class SecureFolderService : ISecureFolderService
             {
                 try
                 {
-                    // If the stored remote id is stale, the update fails and the id is looked up
-                    // again by name. A new upload happens only if the name lookup finds nothing.
+                    // If the stored remote id is stale, the update fails, the id is looked up again
+                    // by name, and the manifest is saved and updated under it. A new upload happens
+                    // only if the name lookup finds nothing.
                     await _backupService.UpdateFile(archivedPath, _manifest.RemoteId);
                 }
                 catch
@@ -774,6 +775,8 @@ public class SecureFolderService : ISecureFolderService
                     try
                     {
                         _manifest.RemoteId = await _backupService.GetRemoteIdByName("manifest.archive");
+                        SaveManifest(_manifest, key);
+                        await _backupService.UpdateFile(archivedPath, _manifest.RemoteId);
                     }
                     catch (FileNotFoundException)
                     {
