@@ -607,16 +607,16 @@ public class SecureFolderService : ISecureFolderService
         var archivedUnarchivedPath = archivedPath + ".decompressed";
         try
         {
-            // IOException is taken as a file still held by another process, so the decrypt is
-            // retried every 500 ms with no upper limit. Any other exception leaves the loop and
-            // goes to the recovery branch below.
+            // A plain IOException is taken as a file still held by another process, so the decrypt
+            // is retried every 500 ms with no upper limit. Its subclasses (a missing file, for one)
+            // and any other exception leave the loop and go to the recovery branch below.
             while (true)
                 try
                 {
                     DecryptAndDecompressFile(archivedPath, archivedUnarchivedPath, key);
                     break;
                 }
-                catch (IOException)
+                catch (IOException e) when (e.GetType() == typeof(IOException))
                 {
                     await Task.Delay(500);
                 }
