@@ -809,14 +809,15 @@ public class SecureFolderService : ISecureFolderService
             CompressAndEncryptFile(memStream, tempPath, key);
         }
         // File.Move throws if the target exists, so the old archive must be gone first.
-        // TryDeleteFile retries until the delete works or the file is absent.
+        // TryDeleteFile retries while the file is held by another process.
         TryDeleteFile(archivedPath);
         File.Move(tempPath, archivedPath);
         _manifest = manifest;
     }
     private void TryDeleteFile(string filePath)
     {
-        // Loops with no delay or limit, and swallows every exception, until the delete succeeds.
+        // A plain IOException (a file held by another process) is retried every 500 ms until the
+        // delete succeeds; any other error, such as denied access, is thrown.
         while (true)
             try
             {
@@ -824,8 +825,9 @@ public class SecureFolderService : ISecureFolderService
                     File.Delete(filePath);
                 break;
             }
-            catch
+            catch (IOException e) when (e.GetType() == typeof(IOException))
             {
+                Thread.Sleep(500);
             }
     }
 
