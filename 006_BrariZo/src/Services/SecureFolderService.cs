@@ -228,6 +228,7 @@ public class SecureFolderService : ISecureFolderService
             }
             catch
             {
+                _storageConsumption.Size -= item.Size;
                 File.Delete(filePath);
                 throw;
             }
@@ -236,6 +237,7 @@ public class SecureFolderService : ISecureFolderService
             // file is fully encrypted and then deleted.
             if (progress.GetProgressState() == ProgressState.Canceled)
             {
+                _storageConsumption.Size -= item.Size;
                 File.Delete(filePath);
                 throw new OperationCanceledException();
             }
