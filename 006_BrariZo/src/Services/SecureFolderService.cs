@@ -853,7 +853,7 @@ public class SecureFolderService : ISecureFolderService
             if (item.RemoteId == null)
             {
                 item.RemoteId = await _backupService.RestoreFileByName(item.GetFileName(), relativeDownloadPath);
-                WriteManifestAsync(_manifest, key);
+                await WriteManifestAsync(_manifest, key);
             }
             else
             {
