@@ -125,6 +125,10 @@ public class BackupTests : IDisposable
         manifest.RemoteId = "stale";
         await Import(manifest, "again");
         Assert.Equal(File.ReadAllBytes(_folder.GetManifestURL()), Remote("manifest.archive"));
+
+        var progress = new List<long>();
+        await _plugin.UpdateFile(_files.GetArchivedItemUrl(item), item.RemoteId!, progress.Add);
+        Assert.Equal(new FileInfo(_files.GetArchivedItemUrl(item)).Length, progress.Last());
     }
 
     [Fact]

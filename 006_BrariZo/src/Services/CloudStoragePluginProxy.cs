@@ -151,7 +151,7 @@ namespace BrariZo.Services
 
         public Task UpdateFile(string filePath, string remoteId, Action<long> progressChanged = null)
         {
-            return _plugin.UpdateFile(filePath, remoteId, null);
+            return _plugin.UpdateFile(filePath, remoteId, progressChanged);
         }
 
         public Task UpdateFileByName(string filePath, string name, Action<long> progressChanged = null)
