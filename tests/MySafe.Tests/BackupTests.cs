@@ -33,6 +33,24 @@ public class BackupTests : IDisposable
         }
     }
 
+    /// <summary>The app's UI thread: runs what is posted to it at once and keeps what that throws.</summary>
+    private sealed class UiContext : SynchronizationContext
+    {
+        public readonly List<Exception> Thrown = new();
+
+        public override void Post(SendOrPostCallback callback, object? state)
+        {
+            try
+            {
+                callback(state);
+            }
+            catch (Exception e)
+            {
+                Thrown.Add(e);
+            }
+        }
+    }
+
     private readonly string _temp = Directory.CreateTempSubdirectory("mysafe-backup-").FullName;
     private readonly Guid _userId = Guid.NewGuid();
     private readonly byte[] _key = RandomNumberGenerator.GetBytes(32);
@@ -221,5 +239,14 @@ public class BackupTests : IDisposable
 
         Start();
         Assert.False(_backup.GetBackupStatus());
+
+        // "Delete all backups" from the background-process tools while signed out: the failure stays off the UI thread.
+        _plugin.Logout();
+        var ui = new UiContext();
+        var previous = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(ui);
+        _backup.DeleteAllBackups();
+        SynchronizationContext.SetSynchronizationContext(previous);
+        Assert.Empty(ui.Thrown);
     }
 }

@@ -272,11 +272,18 @@ public class BackupService(
     }
 
     /// <summary>
-    /// async void: exceptions from DeleteBackup are not observable by the caller.
+    /// async void: the caller cannot observe a failure of DeleteBackup, so it is logged here.
     /// </summary>
     public async void DeleteAllBackups()
     {
-        await DeleteBackup();
+        try
+        {
+            await DeleteBackup();
+        }
+        catch (Exception e)
+        {
+            logger.Log(e);
+        }
     }
 
     public bool GetBackupStatus()
