@@ -224,10 +224,10 @@ public class BackupService(
     {
         _backupEnabled = status;
         // Turning backup off also starts deleting the current remote store; that task is not
-        // awaited, so listeners are notified before the deletion finishes.
+        // awaited, so listeners are notified before the deletion finishes, and a failure is logged.
         if (!status)
         {
-            DeleteBackup();
+            DeleteAllBackups();
         }
         BackupStatusChanged?.Invoke();
     }
