@@ -204,8 +204,8 @@ public class BackupService(
 
     public event Action? BackupStatusChanged;
     /// <summary>
-    /// Holds one source per running tracked transfer; entries are removed only when that transfer
-    /// completes without throwing.
+    /// Holds one source per running tracked transfer; each entry is removed and disposed when that
+    /// transfer ends, also when it throws.
     /// </summary>
     private List<CancellationTokenSource> _taskCancelationTokens = [];
     
@@ -338,35 +338,53 @@ public class BackupService(
     public async Task UpdateFile(SecureFolderItem file, IProgressHandler? updateProgressHandler)
     {
         var plugin = cloudStoragePluginProvider.GetInitializedPlugin()!;
-        var cts = new CancellationTokenSource();
+        using var cts = new CancellationTokenSource();
         // The token is registered so that CancelAllTasks can reach this transfer.
         _taskCancelationTokens.Add(cts);
         var filePath = fileService.GetRelativePath(file.Name);
         // Uploads the content under GetFileName(); the filePath variable built from Name is not
         // passed on.
-        await plugin.UpdateFile(fileService.GetRelativePath(file.GetFileName()), file.RemoteId!, cts.Token, updateProgressHandler == null ? null : new Action<long>(updateProgressHandler.ProgressChanged));
-        _taskCancelationTokens.Remove(cts);
+        try
+        {
+            await plugin.UpdateFile(fileService.GetRelativePath(file.GetFileName()), file.RemoteId!, cts.Token, updateProgressHandler == null ? null : new Action<long>(updateProgressHandler.ProgressChanged));
+        }
+        finally
+        {
+            _taskCancelationTokens.Remove(cts);
+        }
     }
 
     public async Task<string> UploadFile(SecureFolderItem file, IProgressHandler? uploadProgressHandler)
     {
         var plugin = cloudStoragePluginProvider.GetInitializedPlugin()!;
-        var cts = new CancellationTokenSource();
+        using var cts = new CancellationTokenSource();
         _taskCancelationTokens.Add(cts);
         var path = fileService.GetRelativePath(file.GetFileName());
-        var remoteId = await plugin.UploadFile(path, cts.Token, uploadProgressHandler == null ? null : new Action<long>(uploadProgressHandler.ProgressChanged));
-        // The new remote id is stored on the item before the token is unregistered.
-        file.RemoteId = remoteId;
-        _taskCancelationTokens.Remove(cts);
-        return remoteId;
+        try
+        {
+            var remoteId = await plugin.UploadFile(path, cts.Token, uploadProgressHandler == null ? null : new Action<long>(uploadProgressHandler.ProgressChanged));
+            // The new remote id is stored on the item before the token is unregistered.
+            file.RemoteId = remoteId;
+            return remoteId;
+        }
+        finally
+        {
+            _taskCancelationTokens.Remove(cts);
+        }
     }
 
     public async Task UpdateFile(string filePath, string remoteId, IProgressHandler? updateProgressHandler = null)
     {
-        var cts = new CancellationTokenSource();
+        using var cts = new CancellationTokenSource();
         _taskCancelationTokens.Add(cts);
-        await cloudStoragePluginProvider.GetInitializedPlugin()!.UpdateFile(filePath, remoteId, cts.Token, updateProgressHandler == null ? null : new Action<long>(updateProgressHandler.ProgressChanged));
-        _taskCancelationTokens.Remove(cts);
+        try
+        {
+            await cloudStoragePluginProvider.GetInitializedPlugin()!.UpdateFile(filePath, remoteId, cts.Token, updateProgressHandler == null ? null : new Action<long>(updateProgressHandler.ProgressChanged));
+        }
+        finally
+        {
+            _taskCancelationTokens.Remove(cts);
+        }
     }
     
     /// <summary>
