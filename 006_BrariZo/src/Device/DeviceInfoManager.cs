@@ -1,6 +1,5 @@
 using System;
 using System.Management;
-using System.Security.Principal;
 
 namespace BrariZo.Device
 {
@@ -55,7 +54,7 @@ namespace BrariZo.Device
 
         public static string GetDeviceName()
         {
-            return WindowsIdentity.GetCurrent().Name;
+            return Environment.MachineName;
         }
 
         public static string GetDeviceId()
