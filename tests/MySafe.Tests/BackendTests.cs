@@ -100,13 +100,12 @@ public class BackendTests(BackendFixture backend) : IClassFixture<BackendFixture
         var refused = await Assert.ThrowsAsync<HttpRequestException>(() => devices.AddUserDevice(new UserDeviceModel { Id = Guid.NewGuid(), Name = "one too many" }));
         Assert.Equal(HttpStatusCode.Conflict, refused.StatusCode);
 
-        // UpdateUserDeviceCloudEmail builds this body with DeviceInfoManager.GetDeviceName (WindowsIdentity, Windows only).
-        await devices.UpdateUserDevice(new UserDeviceModel { Id = ids[0], Name = "PC", CloudEmail = "me@example.org" }, ids[0]);
+        await devices.UpdateUserDeviceCloudEmail("me@example.org", ids[0]);
 
         var list = await devices.GetUserDevices();
         Assert.Equal(ids, list.Devices.Select(d => d.Id));
         var synced = Assert.Single(list.Devices, d => d.SafeSyncOn);
-        Assert.Equal((ids[0], "me@example.org"), (synced.Id, synced.CloudEmail));
+        Assert.Equal((ids[0], "PC " + ids[0], "me@example.org"), (synced.Id, synced.Name, synced.CloudEmail));
     }
 
     [Fact]

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using BrariZo.Models;
 using BrariZo.WebServices;
-using BrariZo.Device;
 using BrariZo.Models.UserDeviceResponseModels;
 
 namespace BrariZo.Services;
@@ -70,12 +69,13 @@ public class UserDeviceService : IUserDeviceService
     }
 
     /// <summary>
-    /// The body always carries this machine's id and name, even when deviceId points to another
-    /// device. Only the URL uses deviceId.
+    /// The body carries deviceId and the name that device is listed under, so only its cloud email
+    /// changes.
     /// </summary>
     public async Task UpdateUserDeviceCloudEmail(string email, Guid deviceId)
     {
-        var userDeviceRequest = new UserDeviceModel { Id = GetOrCreateDeviceId(), Name = DeviceInfoManager.GetDeviceName(), CloudEmail = email };
+        var device = (await GetUserDevices()).Devices.First(d => d.Id == deviceId);
+        var userDeviceRequest = new UserDeviceModel { Id = deviceId, Name = device.Name, CloudEmail = email };
         await UpdateUserDevice(userDeviceRequest, deviceId);
     }
 
