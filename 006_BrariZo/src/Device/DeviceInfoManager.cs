@@ -59,8 +59,8 @@ namespace BrariZo.Device
 
         public static string GetDeviceId()
         {
-            var mbs = new ManagementObjectSearcher("Select * From Win32_ComputerSystemProduct");
-            ManagementObjectCollection mbsList = mbs.Get();
+            using var mbs = new ManagementObjectSearcher("Select * From Win32_ComputerSystemProduct");
+            using ManagementObjectCollection mbsList = mbs.Get();
 
             string id = "";
             foreach (ManagementObject mo in mbsList)
