@@ -59,13 +59,15 @@ public class PhoneService : IPhoneService
     private async Task<GetSecureFolderKeyResponse> SendMessage(RequestModel request, bool withAccessRequest)
     {
         // Without an access request, any cached key is returned and the phone is not contacted.
-        if (!withAccessRequest && _keyResponse != null)
-            return _keyResponse;
+        // The field is read once, so a RemoveKeys on another thread cannot turn the key into null.
+        var keyResponse = _keyResponse;
+        if (!withAccessRequest && keyResponse != null)
+            return keyResponse;
 
         // Within the timeout window after SetNotificationTimeout, a cached key is returned even
         // when access is requested. With a zero timeout this never applies.
-        if ((DateTime.Now - _unlockTime).TotalSeconds < _notificationTimeout.TotalSeconds && _keyResponse != null)
-            return _keyResponse;
+        if ((DateTime.Now - _unlockTime).TotalSeconds < _notificationTimeout.TotalSeconds && keyResponse != null)
+            return keyResponse;
 
         // The user is told to check the phone only when an access request will actually be sent.
         if (withAccessRequest)
@@ -94,8 +96,8 @@ public class PhoneService : IPhoneService
 
         // The cache is replaced only after a reply arrives. If SendMessage throws, the previous
         // key stays cached.
-        _keyResponse = await _messageService.SendMessage<GetSecureFolderKeyResponse, RequestModel>(request, transaction, withAccessRequest);
+        _keyResponse = keyResponse = await _messageService.SendMessage<GetSecureFolderKeyResponse, RequestModel>(request, transaction, withAccessRequest);
 
-        return _keyResponse;
+        return keyResponse;
     }
 }
