@@ -38,6 +38,7 @@ public class MessageService : IMessageService
     {
         var session = _sessionService.Session;
         (AesGcm sessionKey, string phonePublicKeyBase64) = PrepareSessionAndEcdhPublicKeys(session);
+        using var _ = sessionKey;
         string dataBase64 = JsonConvert.SerializeObject(request);
         byte[] data = Encoding.UTF8.GetBytes(dataBase64);
         byte[] ciphertext = KeyShare.Encrypt(sessionKey, data, session.EcdsaKey.Public.ToX963());
@@ -131,7 +132,7 @@ public class MessageService : IMessageService
     /// </summary>
     private Tuple<AesGcm, string> PrepareSessionAndEcdhPublicKeys(Session session)
     {
-        var ecdhKeyPair = KeyShare.GenerateKeyPair();
+        using var ecdhKeyPair = KeyShare.GenerateKeyPair();
         string xBase64 = Convert.ToBase64String(ecdhKeyPair.ExportParameters(false).Q.ToX963());
         ECDiffieHellmanPublicKey importedPublicKey = KeyShare.ImportPublicKey(Convert.FromBase64String(session.PhoneEcdhPublicKey));
         var info = new byte[32];
