@@ -58,7 +58,8 @@ public sealed class PairingService : IPairingService
     {
         byte[] decodedPairingPayload = Convert.FromBase64String(response.PairingPayload);
         // The pairing payload is AES-GCM encrypted with the session key from InitPairing.
-        byte[] decryptedPayload = KeyShare.Decrypt(new AesGcm(_pairingSession.SessionKey), decodedPairingPayload, null);
+        using var aes = new AesGcm(_pairingSession.SessionKey);
+        byte[] decryptedPayload = KeyShare.Decrypt(aes, decodedPairingPayload, null);
         string payloadAsString = Encoding.UTF8.GetString(decryptedPayload);
         var pairingPayload = JsonConvert.DeserializeObject<PairingPayload>(payloadAsString);
 
