@@ -337,15 +337,6 @@ internal static class NamedPipeServer
         await App.Current.Dispatcher.InvokeAsync(App.ActivateDashboard, DispatcherPriority.ApplicationIdle);
     }
 
-    private static async Task WriteSuccessResponse(
-        NamedPipeServerStream server,
-        byte[] message,
-        CancellationToken cancellationToken)
-    {
-        // Just return the message unaltered
-        await server.WriteAsync(message, cancellationToken);
-    }
-
     private static async Task WriteSuccessResponse<T>(
         NamedPipeServerStream server,
         AgentMessage<T> agentMessage,
