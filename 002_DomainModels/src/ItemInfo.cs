@@ -18,7 +18,7 @@ namespace Domain.Models
                 {
                     return new DirectoryInfo(Path).EnumerateFiles("*", SearchOption.AllDirectories).
                         Sum(file => file.Length);
-                };
+                }
 
                 return new FileInfo(Path).Length;
             }

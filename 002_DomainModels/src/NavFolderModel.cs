@@ -130,13 +130,13 @@ namespace Domain.Models
         /// </summary>
         public void RemoveFolder(Guid? folderId)
         {
-            var destFolder = NavFolders
+            var folderToRemove = NavFolders
                 .FirstOrDefault(f => f.Id == folderId);
 
-            if (destFolder != null)
+            if (folderToRemove != null)
             {
-                destFolder.Clear();
-                NavFolders.Remove(destFolder);
+                folderToRemove.Clear();
+                NavFolders.Remove(folderToRemove);
 
                 OnPropertyChanged("HasSubfolders");
             }
