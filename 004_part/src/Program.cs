@@ -6,11 +6,11 @@ internal class Program
 {
     private static async Task<int> Main(string[] args)
     {
-        BrowserStreamService _browserStreamService = new();
-        ILocalServer _localServer = new SocketServer();
-        ICredentialService? _credentialService = new CredentialService();
-        IExternalPairingService _externalPairingService = new ExternalPairingService(_credentialService);
-        MessageService _messageService = new(_browserStreamService, _localServer, _externalPairingService);
+        BrowserStreamService browserStreamService = new();
+        ILocalServer localServer = new SocketServer();
+        ICredentialService credentialService = new CredentialService();
+        IExternalPairingService externalPairingService = new ExternalPairingService(credentialService);
+        MessageService messageService = new(browserStreamService, localServer, externalPairingService);
 
         CancellationTokenSource? cancel = null;
         try
@@ -18,8 +18,8 @@ internal class Program
             // Read the parent and grandparent first. When a grandparent is found, the loop watches
             // it instead of the direct parent, so relaying runs as long as that outer process
             // lives.
-            var parentProcess = _browserStreamService.GetParentProcess();
-            var grandParentProcess = _browserStreamService.GetParentProcess(parentProcess.Id);
+            var parentProcess = browserStreamService.GetParentProcess();
+            var grandParentProcess = browserStreamService.GetParentProcess(parentProcess.Id);
             if (grandParentProcess != null)
             {
                 parentProcess = grandParentProcess;
@@ -37,7 +37,7 @@ internal class Program
             while (!parentProcess.HasExited)
             {
                 cancel = new CancellationTokenSource();
-                byte[] browserMessage = await _browserStreamService.ReadData(cancel);
+                byte[] browserMessage = await browserStreamService.ReadData(cancel);
                 if (browserMessage.Length == 0)
                 {
                     // An empty read means nothing to relay; the pause keeps the loop from
@@ -55,7 +55,7 @@ internal class Program
 
                         if (!File.Exists(agentPath))
                         {
-                            await _browserStreamService.WriteErrorMessage("<Main>$");
+                            await browserStreamService.WriteErrorMessage("<Main>$");
                             // Returns without running DisconnectClient below; the exit code is 1.
                             return 1;
                         }
@@ -63,7 +63,7 @@ internal class Program
                         ProcessFactory.CreateProcess(agentPath, null, AppContext.BaseDirectory);           
                     }
 
-                    await _messageService.ProcessExtensionMessage(browserMessage, cancel);
+                    await messageService.ProcessExtensionMessage(browserMessage, cancel);
                     
                     Thread.Sleep(100);
                     cancel.Dispose();
@@ -73,7 +73,7 @@ internal class Program
         catch (Exception ex)
         {
             Logger.LogException(ex, nameof(Main));
-            await _messageService.DisconnectBrowser();
+            await messageService.DisconnectBrowser();
         }
         finally
         {
@@ -88,8 +88,8 @@ internal class Program
 
         async Task DisconnectClient()
         {
-            await _messageService.DisconnectBrowser();
-            await _localServer.StopAsync();
+            await messageService.DisconnectBrowser();
+            await localServer.StopAsync();
         }
     }
 }
