@@ -343,9 +343,7 @@ internal static class NamedPipeServer
         CancellationToken cancellationToken)
         where T : AgentRPC
     {
-        // The options instance is never passed to Serialize, so property names use the default
-        // naming.
-        var options = new JsonSerializerOptions(JsonSerializerDefaults.Web);
+        // No options are passed to Serialize, so property names use the default naming.
         var messageString = JsonSerializer.Serialize(agentMessage);
         var messageBytes = Encoding.UTF8.GetBytes(messageString);
         await server.WriteAsync(messageBytes, cancellationToken);
