@@ -300,7 +300,7 @@ internal static class NamedPipeServer
                         return;
                     default:
                         // The host gets an error response under the request's transaction.
-                        await WriteSuccessResponse(server, new AgentMessage<ErrorResponseRPC>(
+                        await WriteResponse(server, new AgentMessage<ErrorResponseRPC>(
                             messageGeneric.Transaction,
                             new ErrorResponseRPC()), _cancelToken!.Token);
                         return;
@@ -337,7 +337,7 @@ internal static class NamedPipeServer
         await App.Current.Dispatcher.InvokeAsync(App.ActivateDashboard, DispatcherPriority.ApplicationIdle);
     }
 
-    private static async Task WriteSuccessResponse<T>(
+    private static async Task WriteResponse<T>(
         NamedPipeServerStream server,
         AgentMessage<T> agentMessage,
         CancellationToken cancellationToken)
