@@ -1,7 +1,7 @@
 using CloudStoragePlugin;
 using AlvoNor.Services;
 using BrariZo.Factories;
-using BrariZo.Models.ResuestModels;
+using BrariZo.Models.RequestModels;
 using BrariZo.Plugins;
 using BrariZo.Providers;
 using BrariZo.Services;

@@ -1,6 +1,6 @@
 using AlvoNor.Stores;
 using BrariZo.Factories;
-using BrariZo.Models.ResuestModels;
+using BrariZo.Models.RequestModels;
 using BrariZo.Plugins;
 using BrariZo.Providers;
 using BrariZo.Services;

@@ -1,7 +1,7 @@
 using AlvoNor.Commands;
 using BrariZo.Factories;
 using BrariZo.Models.ResponseModels;
-using BrariZo.Models.ResuestModels;
+using BrariZo.Models.RequestModels;
 using BrariZo.Services;
 using Microsoft.Extensions.DependencyInjection;
 using System;

@@ -1,4 +1,4 @@
-using BrariZo.Models.ResuestModels;
+using BrariZo.Models.RequestModels;
 
 namespace BrariZo.Factories
 {

@@ -1,5 +1,5 @@
 using BrariZo.Models.ResponseModels;
-using BrariZo.Models.ResuestModels;
+using BrariZo.Models.RequestModels;
 using System;
 using System.Threading.Tasks;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using BrariZo.Models.ResponseModels;
-using BrariZo.Models.ResuestModels;
+using BrariZo.Models.RequestModels;
 
 namespace BrariZo.Services;
 

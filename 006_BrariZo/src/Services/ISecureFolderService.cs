@@ -7,7 +7,7 @@ using L8P8Data.Repositories;
 using BrariZo.Handlers;
 using BrariZo.Models;
 using BrariZo.Models.ResponseModels;
-using BrariZo.Models.ResuestModels;
+using BrariZo.Models.RequestModels;
 
 namespace BrariZo.Services
 {

@@ -3,7 +3,7 @@ using BrariZo.Exceptions;
 using BrariZo.Extensions;
 using BrariZo.Models;
 using BrariZo.Models.ResponseModels;
-using BrariZo.Models.ResuestModels;
+using BrariZo.Models.RequestModels;
 using BrariZo.WebServices;
 using Newtonsoft.Json;
 using System.Security.Cryptography;

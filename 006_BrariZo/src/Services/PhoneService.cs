@@ -2,7 +2,7 @@ using BrariZo.Crypto;
 using BrariZo.Factories;
 using BrariZo.Models;
 using BrariZo.Models.ResponseModels;
-using BrariZo.Models.ResuestModels;
+using BrariZo.Models.RequestModels;
 using System.Text;
 
 namespace BrariZo.Services;

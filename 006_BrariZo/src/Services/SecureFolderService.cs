@@ -121,7 +121,7 @@ public class SecureFolderService : ISecureFolderService
             onError(e);
         }
     }
-    public async Task GetKey(Action<GetSecureFolderKeyResponse> closure, Models.ResuestModels.RequestModel request,
+    public async Task GetKey(Action<GetSecureFolderKeyResponse> closure, Models.RequestModels.RequestModel request,
         bool withAccessRequest = false)
     {
             

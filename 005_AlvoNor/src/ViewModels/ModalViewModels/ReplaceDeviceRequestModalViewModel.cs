@@ -2,7 +2,7 @@ using System;
 using AlvoNor.Services;
 using AlvoNor.Stores;
 using BrariZo.Factories;
-using BrariZo.Models.ResuestModels;
+using BrariZo.Models.RequestModels;
 using BrariZo.Models.UserDeviceResponseModels;
 using BrariZo.Plugins;
 using BrariZo.Providers;

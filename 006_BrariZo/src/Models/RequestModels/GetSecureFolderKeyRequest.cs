@@ -1,4 +1,4 @@
-namespace BrariZo.Models.ResuestModels
+namespace BrariZo.Models.RequestModels
 {
     public class GetSecureFolderKeyRequest : RequestModel
     {

@@ -1,4 +1,4 @@
-namespace BrariZo.Models.ResuestModels
+namespace BrariZo.Models.RequestModels
 {
     /// <summary>
     /// A request to the phone; Type names it for the phone.

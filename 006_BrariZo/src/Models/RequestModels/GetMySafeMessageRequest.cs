@@ -1,4 +1,4 @@
-namespace BrariZo.Models.ResuestModels
+namespace BrariZo.Models.RequestModels
 {
     /// <summary>
     /// A key request that the phone shows as a dialog before it answers.
