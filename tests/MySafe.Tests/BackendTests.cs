@@ -79,7 +79,7 @@ public class BackendTests(BackendFixture backend) : IClassFixture<BackendFixture
     [Fact]
     public async Task InitializeUser_FetchesAndStoresTheTokensUserId()
     {
-        var (token, userId) = await PostPairingReply(HexId.GenereateHexId());
+        var (token, userId) = await PostPairingReply(HexId.GenerateHexId());
         var users = new UserService(Client(token), _credentials);
 
         await users.InitializeUser(refresh: true);
@@ -91,7 +91,7 @@ public class BackendTests(BackendFixture backend) : IClassFixture<BackendFixture
     [Fact]
     public async Task UserDevices_AddUpdateAndLimit()
     {
-        var devices = new UserDeviceService(Client((await PostPairingReply(HexId.GenereateHexId())).Token), _credentials);
+        var devices = new UserDeviceService(Client((await PostPairingReply(HexId.GenerateHexId())).Token), _credentials);
         int limit = (await devices.GetUserDevices()).DeviceLimit;
         var ids = Enumerable.Range(0, limit).Select(_ => Guid.NewGuid()).ToList();
         foreach (var id in ids)
@@ -120,7 +120,7 @@ public class BackendTests(BackendFixture backend) : IClassFixture<BackendFixture
     [Fact]
     public async Task GetPairingResponse_GivesNullWhenTheWaitEndsUnanswered()
     {
-        Assert.Null(await WebService.GetPairingResponse(backend.Address, HexId.GenereateHexId()));
+        Assert.Null(await WebService.GetPairingResponse(backend.Address, HexId.GenerateHexId()));
     }
 
     /// <summary>
@@ -133,7 +133,7 @@ public class BackendTests(BackendFixture backend) : IClassFixture<BackendFixture
         using var desktopEcdsa = ECDsa.Create(KeyShare.Curve);
         using var phoneEcdh = ECDiffieHellman.Create(KeyShare.Curve);
         using var phoneEcdsa = ECDsa.Create(KeyShare.Curve);
-        var pairing = new PairingSession(HexId.GenereateHexId(), Guid.NewGuid().ToString(), "MySafe%20on%20Windows",
+        var pairing = new PairingSession(HexId.GenerateHexId(), Guid.NewGuid().ToString(), "MySafe%20on%20Windows",
             new ECDsaKeyPair { Public = desktopEcdsa.ExportParameters(false).Q }, KeyShare.GenerateSymmetricKey());
         var payload = new PairingPayload
         {
@@ -165,7 +165,7 @@ public class BackendTests(BackendFixture backend) : IClassFixture<BackendFixture
     [Fact]
     public async Task Session_SavedThenLoadedInANewInstance_AndCheckIfPairedUntilLogout()
     {
-        var (token, _) = await PostPairingReply(HexId.GenereateHexId());
+        var (token, _) = await PostPairingReply(HexId.GenerateHexId());
         using var ecdsa = ECDsa.Create(KeyShare.Curve);
         var users = new UserService(Client(token), _credentials);
         var localServer = Fake<ILocalServer>();

@@ -44,7 +44,7 @@ public sealed class PairingService : IPairingService
     /// </summary>
     public PairingSession InitPairing()
     {
-        var loginGuid = HexId.GenereateHexId();
+        var loginGuid = HexId.GenerateHexId();
         string deviceId = _userDeviceService.GetOrCreateDeviceId().ToString();
         var ecdsaKeyPair = KeyShare.GenerateECDSAKeyPair();
         byte[] sessionKey = KeyShare.GenerateSymmetricKey();

@@ -7,6 +7,6 @@ namespace BrariZo.Utils
         /// <summary>
         /// A random 128-bit id as 32 lowercase hex characters.
         /// </summary>
-        public static string GenereateHexId() => Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
+        public static string GenerateHexId() => Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
     }
 }
