@@ -288,16 +288,16 @@ namespace BrariZo.Crypto
         private static void EncryptChunk(AesGcm aesGcm, Stream output, Span<byte> plainText, byte[] key)
         {
             // Encrypt each chunk with the AES-GCM
-            byte[] nonce = new byte[16];
-            byte[] tag = GenerateRandomBytes(IV_LENGTH_BYTES);
+            byte[] tag = new byte[16];
+            byte[] nonce = GenerateRandomBytes(IV_LENGTH_BYTES);
             byte[] cipherText = new byte[plainText.Length];
 
-            aesGcm.Encrypt(tag, plainText, cipherText, nonce);
+            aesGcm.Encrypt(nonce, plainText, cipherText, tag);
 
             // Write the cipher text, the authentication tag and the random nonce to the output stream
             output.Write(cipherText);
-            output.Write(nonce);
             output.Write(tag);
+            output.Write(nonce);
         }
 
         public static void CopyStream(Stream streamIn, Stream streamOut)
