@@ -288,7 +288,7 @@ namespace BrariZo.Crypto
         private static void EncryptChunk(AesGcm aesGcm, Stream output, Span<byte> plainText, byte[] key)
         {
             // Encrypt each chunk with the AES-GCM
-            byte[] tag = new byte[16];
+            byte[] tag = new byte[TAG_LENGTH_BYTES];
             byte[] nonce = GenerateRandomBytes(IV_LENGTH_BYTES);
             byte[] cipherText = new byte[plainText.Length];
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
+using BrariZo.Crypto;
 
 namespace BrariZo.Services
 {
@@ -25,13 +26,13 @@ namespace BrariZo.Services
                 {
                     using (AesGcm gcm = new AesGcm(key))
                     {
-                        var buffer = new byte[4096 + 12 + 16];
+                        var buffer = new byte[KeyShare.BUFFER_SIZE + KeyShare.IV_LENGTH_BYTES + KeyShare.TAG_LENGTH_BYTES];
                         int read;
                         while ((read = inStream.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            var nonce = buffer.AsSpan(read - 12, 12);
-                            var tag = buffer.AsSpan(read - 12 - 16, 16);
-                            var ciphertext = buffer.AsSpan(0, read - 12 - 16);
+                            var nonce = buffer.AsSpan(read - KeyShare.IV_LENGTH_BYTES, KeyShare.IV_LENGTH_BYTES);
+                            var tag = buffer.AsSpan(read - KeyShare.IV_LENGTH_BYTES - KeyShare.TAG_LENGTH_BYTES, KeyShare.TAG_LENGTH_BYTES);
+                            var ciphertext = buffer.AsSpan(0, read - KeyShare.IV_LENGTH_BYTES - KeyShare.TAG_LENGTH_BYTES);
                             var plaintext = new byte[ciphertext.Length];
                             // If a record's tag does not match, this throws and none of the later
                             // steps run, including deleting the temp file.

@@ -135,7 +135,7 @@ public class MessageService : IMessageService
         using var ecdhKeyPair = KeyShare.GenerateKeyPair();
         string xBase64 = Convert.ToBase64String(ecdhKeyPair.ExportParameters(false).Q.ToX963());
         ECDiffieHellmanPublicKey importedPublicKey = KeyShare.ImportPublicKey(Convert.FromBase64String(session.PhoneEcdhPublicKey));
-        var info = new byte[32];
+        var info = new byte[KeyShare.SALT_LENGTH_BYTES];
         return new Tuple<AesGcm, string>(KeyShare.DeriveKey(ecdhKeyPair, importedPublicKey, info), xBase64);
     }
 
