@@ -52,20 +52,20 @@ public class BackupService(
     /// <exception cref="HttpRequestException"/>
     public Task<List<string>> GetUsedCloudStorages()
     {
-        return _httpClient.GetRequest<List<string>>("/api/backup/recovery/cloud-storages");
+        return _httpClient.GetRequest<List<string>>(RestAPIConstants.usedCloudStorages);
     }
     
     /// <exception cref="HttpRequestException"/>
     public Task AddCloudStorageLoginHint(string loginHint)
     {
         // A null hint is sent as an empty email value rather than failing on the escape.
-        return _httpClient.PostRequest($"api/backup/recovery/cloud-storage?email={Uri.EscapeDataString(loginHint ?? "")}");
+        return _httpClient.PostRequest($"{RestAPIConstants.cloudStorageLoginHint}?email={Uri.EscapeDataString(loginHint ?? "")}");
     }
     
     /// <exception cref="HttpRequestException"/>
     public Task RemoveCloudStorageLoginHint(string loginHint)
     {
-        return _httpClient.DeleteRequest($"api/backup/recovery/cloud-storage?email={Uri.EscapeDataString(loginHint ?? "")}");
+        return _httpClient.DeleteRequest($"{RestAPIConstants.cloudStorageLoginHint}?email={Uri.EscapeDataString(loginHint ?? "")}");
     }
 
     /// <exception cref="FileRestoreException"/>
@@ -268,7 +268,7 @@ public class BackupService(
 
     public async Task<StorageConsumption> GetStorageConsumption()
     {
-        return await _httpClient.GetRequest<StorageConsumption>("/api/backup/size");
+        return await _httpClient.GetRequest<StorageConsumption>(RestAPIConstants.storageConsumption);
     }
 
     /// <summary>

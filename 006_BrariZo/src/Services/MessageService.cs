@@ -107,7 +107,7 @@ public class MessageService : IMessageService
     /// </summary>
     private async Task<PhoneResponse> SendRemoteRequest(PhoneMessage phoneMessage)
     {
-        var postRequest = _httpClient.PostRequest<PhoneResponse, PhoneMessage>("/api/message", phoneMessage);
+        var postRequest = _httpClient.PostRequest<PhoneResponse, PhoneMessage>(RestAPIConstants.message, phoneMessage);
         var tcs = new TaskCompletionSource<PhoneResponse>();
         _localServer.AddTask(phoneMessage.Transaction, tcs);
 

@@ -42,22 +42,22 @@ public class UserDeviceService : IUserDeviceService
 
     public async Task AddUserDevice(UserDeviceModel userDeviceRequest)
     {
-        await _httpClient.PostRequest("/api/mysafe/devices", userDeviceRequest);
+        await _httpClient.PostRequest(RestAPIConstants.userDevices, userDeviceRequest);
     }
 
     public async Task<UserDeviceListModel> GetUserDevices()
     {
-        return await _httpClient.GetRequest<UserDeviceListModel>("/api/mysafe/devices");
+        return await _httpClient.GetRequest<UserDeviceListModel>(RestAPIConstants.userDevices);
     }
 
     public async Task RemoveUserDevice(Guid deviceId)
     {
-        await _httpClient.DeleteRequest($"/api/mysafe/devices/{deviceId}");
+        await _httpClient.DeleteRequest($"{RestAPIConstants.userDevices}/{deviceId}");
     }
 
     public async Task UpdateUserDevice(UserDeviceModel userDeviceRequest, Guid deviceId)
     {
-        await _httpClient.PutRequest($"/api/mysafe/devices/{deviceId}", userDeviceRequest);
+        await _httpClient.PutRequest($"{RestAPIConstants.userDevices}/{deviceId}", userDeviceRequest);
     }
 
     /// <summary>

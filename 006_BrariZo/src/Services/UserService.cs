@@ -43,7 +43,7 @@ namespace BrariZo.Services
 
         public Task<string> GetUserIdAsync()
         {
-            return _httpClient.GetRequest<string>("/api/account/userId");
+            return _httpClient.GetRequest<string>(RestAPIConstants.accountUserId);
         }
 
         public string GetLocalUserId() // Get from local storage if available

@@ -20,7 +20,7 @@ public static class WebService
         {
             // The nonce travels only as a request header on this throwaway client.
             client.DefaultRequestHeaders.Add("X-Pairing-Token", nonce);
-            return await client.GetRequest<PairingResponse>("/api/pairing", allowFailure: true);
+            return await client.GetRequest<PairingResponse>(RestAPIConstants.pairing, allowFailure: true);
         }
         catch (Exception e)
         {
