@@ -220,7 +220,7 @@ public class SecureFolderService : ISecureFolderService
             using (var stream = new FileStream(filePath, FileMode.Open))
             {
                 var crc32 = new CRC32();
-                item.CRC = (uint?) crc32.GetCrc32(stream);
+                item.CRC = crc32.GetCrc32(stream);
             }
             try
             {
@@ -908,7 +908,7 @@ public class SecureFolderService : ISecureFolderService
             {
                 var crc32 = new CRC32();
                 existingFile.Size = fileBytes.Length;
-                existingFile.CRC = (uint?)crc32.GetCrc32(readStream);
+                existingFile.CRC = crc32.GetCrc32(readStream);
             }
             var base64File = Convert.ToBase64String(fileBytes);
             if (_backupService.GetBackupStatus())
@@ -1029,7 +1029,7 @@ public class SecureFolderService : ISecureFolderService
         using (var stream = new FileStream(filePath, FileMode.Open))
         {
             var crc32 = new CRC32();
-            fileHash = (uint) crc32.GetCrc32(stream);
+            fileHash = crc32.GetCrc32(stream);
         }
 
         // An item without a stored CRC never equals a computed hash, so it always counts as
