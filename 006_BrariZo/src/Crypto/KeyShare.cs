@@ -176,9 +176,7 @@ namespace BrariZo.Crypto
                         compressedStream.Write(buffer, 0, bytesRead);
                         compressedStream.Flush();
 
-                        byte[] data1 = data.ToArray();
-
-                        bufferDeflated.AddRange(data1);
+                        bufferDeflated.AddRange(data.ToArray());
 
                         data.SetLength(0);
 
@@ -235,9 +233,7 @@ namespace BrariZo.Crypto
                             compressedStream.Write(buffer, 0, bytesRead);
                             compressedStream.Flush();
 
-                            byte[] data1 = data.ToArray();
-
-                            bufferDeflated.AddRange(data1);
+                            bufferDeflated.AddRange(data.ToArray());
 
                             data.SetLength(0);
 

@@ -17,12 +17,11 @@ namespace BrariZo.Services
         /// </summary>
         public void DecryptAndDecompressFile(string inFile, string outFile, byte[] key)
         {
-            string infile = inFile;
             string outfile = outFile + ".temp";
 
             using (var outStream = new FileStream(outfile, FileMode.Create))
             {
-                using (FileStream inStream = new FileStream(infile, FileMode.Open))
+                using (FileStream inStream = new FileStream(inFile, FileMode.Open))
                 {
                     using (AesGcm gcm = new AesGcm(key))
                     {

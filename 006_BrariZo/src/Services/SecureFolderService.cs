@@ -910,7 +910,6 @@ public class SecureFolderService : ISecureFolderService
                 existingFile.Size = fileBytes.Length;
                 existingFile.CRC = crc32.GetCrc32(readStream);
             }
-            var base64File = Convert.ToBase64String(fileBytes);
             if (_backupService.GetBackupStatus())
                 await _backupService.UpdateFile(fileOut, existingFile.RemoteId);
             await WriteManifestAsync(_manifest, key);
