@@ -37,10 +37,10 @@ public class MessageService : IMessageService
         where TResponseModel : ResponseModel where TRequestModel : RequestModel
     {
         var session = _sessionService.Session;
-        (AesGcm sessionKey, string phonePublicKeyBase64) = PrepareSessionAndEcdhPublicKeys(session);
+        (AesGcm sessionKey, string ecdhPublicKeyBase64) = PrepareSessionAndEcdhPublicKeys(session);
         using var _ = sessionKey;
-        string dataBase64 = JsonConvert.SerializeObject(request);
-        byte[] data = Encoding.UTF8.GetBytes(dataBase64);
+        string json = JsonConvert.SerializeObject(request);
+        byte[] data = Encoding.UTF8.GetBytes(json);
         byte[] ciphertext = KeyShare.Encrypt(sessionKey, data, session.EcdsaKey.Public.ToX963());
         string signature = KeyShare.SignSignature(ciphertext, session.EcdsaKey.Private);
         string payload = Convert.ToBase64String(ciphertext);
@@ -48,7 +48,7 @@ public class MessageService : IMessageService
         {
             DeviceId = session.DeviceId,
             BLE = ble,
-            PublickKey = phonePublicKeyBase64,
+            PublickKey = ecdhPublicKeyBase64,
             Payload = payload,
             Signature = signature,
             Transaction = transaction.ToString(),
@@ -133,10 +133,10 @@ public class MessageService : IMessageService
     private Tuple<AesGcm, string> PrepareSessionAndEcdhPublicKeys(Session session)
     {
         using var ecdhKeyPair = KeyShare.GenerateKeyPair();
-        string xBase64 = Convert.ToBase64String(ecdhKeyPair.ExportParameters(false).Q.ToX963());
+        string publicKeyBase64 = Convert.ToBase64String(ecdhKeyPair.ExportParameters(false).Q.ToX963());
         ECDiffieHellmanPublicKey importedPublicKey = KeyShare.ImportPublicKey(Convert.FromBase64String(session.PhoneEcdhPublicKey));
-        var info = new byte[KeyShare.SALT_LENGTH_BYTES];
-        return new Tuple<AesGcm, string>(KeyShare.DeriveKey(ecdhKeyPair, importedPublicKey, info), xBase64);
+        var salt = new byte[KeyShare.SALT_LENGTH_BYTES];
+        return new Tuple<AesGcm, string>(KeyShare.DeriveKey(ecdhKeyPair, importedPublicKey, salt), publicKeyBase64);
     }
 
     /// <summary>
