@@ -77,12 +77,12 @@ public class PhoneService : IPhoneService
         Guid transaction = Guid.NewGuid();
         string guidString = transaction.ToString();
         string deviceId = session.DeviceId;
-        byte[] guidStringBytes = Encoding.UTF8.GetBytes(deviceId);
-        byte[] guidGuid = Encoding.UTF8.GetBytes(guidString);
+        byte[] deviceIdBytes = Encoding.UTF8.GetBytes(deviceId);
+        byte[] transactionBytes = Encoding.UTF8.GetBytes(guidString);
 
-        byte[] ipcMessage = new byte[guidStringBytes.Length + guidGuid.Length];
-        Array.Copy(guidStringBytes, ipcMessage, guidStringBytes.Length);
-        Array.Copy(guidGuid, 0, ipcMessage, guidStringBytes.Length, guidGuid.Length);
+        byte[] ipcMessage = new byte[deviceIdBytes.Length + transactionBytes.Length];
+        Array.Copy(deviceIdBytes, ipcMessage, deviceIdBytes.Length);
+        Array.Copy(transactionBytes, 0, ipcMessage, deviceIdBytes.Length, transactionBytes.Length);
 
         // An access request is also offered to the phone over Bluetooth, signed so the phone can
         // tell it comes from this device. It is not awaited: the message below is sent either way.
