@@ -309,7 +309,7 @@ namespace BrariZo.Crypto
             streamOut.Flush();
         }
 
-        public static void CopyStream(Stream streamIn, Stream streamOut, Action<byte> processChanged)
+        public static void CopyStream(Stream streamIn, Stream streamOut, Action<byte> progressChanged)
         {
             var totalLength = (double)streamIn.Length;
             long totalBytesRead = 0;
@@ -322,7 +322,7 @@ namespace BrariZo.Crypto
                 totalBytesRead += dataRead;
                 byte progressPercentage = (byte)((totalBytesRead / totalLength) * 100);
                 // Notify progress
-                processChanged.Invoke(progressPercentage);
+                progressChanged.Invoke(progressPercentage);
 
                 streamOut.Write(buffer, 0, dataRead);
             }

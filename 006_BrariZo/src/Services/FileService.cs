@@ -9,13 +9,13 @@ namespace BrariZo.Services
 {
     public class FileService : IFileService
     {
-        private readonly ICloudStoragePluginProvider _cloudStoragePluginprovider;
+        private readonly ICloudStoragePluginProvider _cloudStoragePluginProvider;
         private readonly IUserService _userService;
         private readonly ILocalizationFactory _localizationFactory;
 
         public FileService(ICloudStoragePluginProvider cloudStoragePluginProvider, IUserService userService, ILocalizationFactory localizationFactory)
         {
-            _cloudStoragePluginprovider = cloudStoragePluginProvider;
+            _cloudStoragePluginProvider = cloudStoragePluginProvider;
             _userService = userService;
             _localizationFactory = localizationFactory;
         }
@@ -33,7 +33,7 @@ namespace BrariZo.Services
         public string GetCloudAppDataPath()
         {
             Guid userId = _userService.GetUserId();
-            var plugin = _cloudStoragePluginprovider.GetInitializedPlugin();
+            var plugin = _cloudStoragePluginProvider.GetInitializedPlugin();
             string pluginId = plugin.GetAssemblyName();
             return Path.Combine(Constants.LOCAL_APP_DATA_PATH, userId.ToString(), pluginId);
         }

@@ -16,14 +16,14 @@ public class NotificationService : INotificationService
     public NotificationModel Notify(string message, Type type)
     {
         // Each notification is removed 5000 ms after it is shown.
-        const int NOTIFICATION_APEARING_TIME = 5000;
+        const int NOTIFICATION_APPEARING_TIME = 5000;
 
         var notification = new NotificationModel { Message = message, Type = type };
         NotificationAdded?.Invoke(notification);
 
         // Removal runs as a continuation and is not awaited. If RemoveNotification was already
         // called by hand, the event is raised a second time.
-        Task.Delay(NOTIFICATION_APEARING_TIME).ContinueWith(_ => RemoveNotification(notification));
+        Task.Delay(NOTIFICATION_APPEARING_TIME).ContinueWith(_ => RemoveNotification(notification));
         return notification;
     }
 

@@ -1093,8 +1093,8 @@ public class SecureFolderService : ISecureFolderService
     public async Task EnableBackup()
     {
         _backupService.SetBackupStatus(true);
-        var resposne = await _phoneService.GetSecureFolderKey();
-        WriteManifestAsync(_manifest, resposne.Data.GetKey());
+        var response = await _phoneService.GetSecureFolderKey();
+        WriteManifestAsync(_manifest, response.Data.GetKey());
         _notificationService.Success(_localizationFactory.GetFilesBeingBackedUpSuccessMessage());
     }
 
