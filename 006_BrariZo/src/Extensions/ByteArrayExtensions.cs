@@ -48,13 +48,13 @@ namespace BrariZo.Extensions
                 Y = y,
             };
 
-            using var ecDiffieHellman = ECDsa.Create(new ECParameters
+            using var ecdsa = ECDsa.Create(new ECParameters
             {
                 Curve = KeyShare.Curve,
                 Q = ecPoint,
             });
 
-            return ecDiffieHellman.ExportSubjectPublicKeyInfo();
+            return ecdsa.ExportSubjectPublicKeyInfo();
         }
 
         /// <summary>

@@ -17,9 +17,9 @@ namespace BrariZo.Services
         /// </summary>
         public void DecryptAndDecompressFile(string inFile, string outFile, byte[] key)
         {
-            string outfile = outFile + ".temp";
+            string tempFile = outFile + ".temp";
 
-            using (var outStream = new FileStream(outfile, FileMode.Create))
+            using (var outStream = new FileStream(tempFile, FileMode.Create))
             {
                 using (FileStream inStream = new FileStream(inFile, FileMode.Open))
                 {
@@ -44,8 +44,8 @@ namespace BrariZo.Services
                 // writer's share mode would block a second open.
                 outStream.Flush();
                 outStream.Close();
-                DecompressFile(outfile, outFile);
-                File.Delete(outfile);
+                DecompressFile(tempFile, outFile);
+                File.Delete(tempFile);
             }
         }
 

@@ -966,8 +966,8 @@ public class SecureFolderService : ISecureFolderService
         foreach (var filePath in files)
         {
            var fileId = Guid.Parse(Path.GetFileNameWithoutExtension(filePath));
-           var temp = await queuedFileRepository.GetAll().AnyAsync(qf => qf.Id == fileId);
-            if (!items.Any(item => !item.IsFolder && item.Id == fileId) && !temp)
+           var isQueued = await queuedFileRepository.GetAll().AnyAsync(qf => qf.Id == fileId);
+            if (!items.Any(item => !item.IsFolder && item.Id == fileId) && !isQueued)
             {
                 try
                 {
