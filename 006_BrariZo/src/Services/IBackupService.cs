@@ -27,7 +27,7 @@ namespace BrariZo.Services
         void DeleteAllBackups();
         bool GetBackupStatus();
         Task UpdateFile(SecureFolderItem file, IProgressHandler updateProgressHandler);
-        Task<string> UploadFile(SecureFolderItem filePath, IProgressHandler uploadProgressHandler);
+        Task<string> UploadFile(SecureFolderItem file, IProgressHandler uploadProgressHandler);
         Task UpdateFile(string filePath, string remoteId, IProgressHandler updateProgressHandler = null);
         Task UpdateFileByName(string filePath, string name, IProgressHandler updateProgressHandler = null);
         Task<string> UploadFile(string filePath, IProgressHandler uploadProgressHandler = null);

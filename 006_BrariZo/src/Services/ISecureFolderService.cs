@@ -45,7 +45,7 @@ namespace BrariZo.Services
         Task<List<SecureFolderItem>> CheckManifest();
         Task CheckManifestFile();
         Task<List<SecureFolderItem>> ClearGhostFiles();
-        Task<SecureFolderItem> ArchiveFile(ItemInfo queuedFile, IProgressHandler progress, byte[] key);
+        Task<SecureFolderItem> ArchiveFile(ItemInfo file, IProgressHandler progress, byte[] key);
         Task<SecureFolderItem> ArchiveFile(QueuedFile queuedFile, IProgressHandler progress, byte[] key);
         Task<string> UnArchiveFile(SecureFolderItem item, byte[] key, string exportPath, bool uniqueFilePath = false);
         void DeleteFile(SecureFolderItem item);
