@@ -106,8 +106,8 @@ public class BackupService(
                 }
                 // Disposing the returned stream after Flush ensures the downloaded manifest is
                 // fully written before its storage name is returned.
-                using var _ = plugin.DownloadFileByName("manifest.archive", manifestPath, out var registeredCloudStorage);
-                _.Flush();
+                using var stream = plugin.DownloadFileByName("manifest.archive", manifestPath, out var registeredCloudStorage);
+                stream.Flush();
                 return registeredCloudStorage;
                 
             }
@@ -147,8 +147,8 @@ public class BackupService(
             {
                 // Assumes a plugin exists; a null plugin throws here and comes out as
                 // FileRestoreException.
-                using var _ = cloudStoragePluginProvider.GetInitializedPlugin()!.DownloadFile(remoteId, restorePath);
-                _.Flush();
+                using var stream = cloudStoragePluginProvider.GetInitializedPlugin()!.DownloadFile(remoteId, restorePath);
+                stream.Flush();
             }
             catch (HttpRequestException)
             {
@@ -174,8 +174,8 @@ public class BackupService(
         {
             try
             {
-                using var _ = cloudStoragePluginProvider.GetInitializedPlugin()!.DownloadFileByName(name, restorePath, out var registeredCloudStorage);
-                _.Flush();
+                using var stream = cloudStoragePluginProvider.GetInitializedPlugin()!.DownloadFileByName(name, restorePath, out var registeredCloudStorage);
+                stream.Flush();
                 return registeredCloudStorage;
             }
             catch (HttpRequestException)
