@@ -90,7 +90,7 @@ public class MessageService : IMessageService
             throw new Exception();
 
         // The signature is checked over the ciphertext before anything is decrypted.
-        byte[] cipherTextBytes = TryGetPhoneCipherText(session, phoneResponse);
+        byte[] cipherTextBytes = GetVerifiedPhoneCipherText(session, phoneResponse);
         byte[] verificationKey = Convert.FromBase64String(session.PhoneEcdsaPublicKey);
         byte[] decryptedContent = KeyShare.Decrypt(sessionKey, cipherTextBytes, verificationKey);
         var phoneResponseData = JsonConvert.DeserializeObject<TResponseModel>(Encoding.UTF8.GetString(decryptedContent));
@@ -143,7 +143,7 @@ public class MessageService : IMessageService
     /// Verifies the phone's ECDSA signature over the raw payload bytes. The stored phone key is
     /// X9.63 and is turned into SubjectPublicKeyInfo before import.
     /// </summary>
-    private byte[] TryGetPhoneCipherText(Session session, PhoneResponse response)
+    private byte[] GetVerifiedPhoneCipherText(Session session, PhoneResponse response)
     {
         using var dsa = new ECDsaCng(KeyShare.Curve);
         dsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String(session.PhoneEcdsaPublicKey).FromX963ToX509(), out _);
