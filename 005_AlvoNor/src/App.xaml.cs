@@ -178,7 +178,7 @@ public partial class App : Application
         services.AddSingleton<IDeleteItemsCommand, DeleteItemsCommand>();
         services.AddSingleton<IOpenItemCommand, OpenItemCommand>();
         services.AddSingleton<ICreateFolderAndMoveItemCommand, CreateFolderAndMoveItemCommand>();
-        services.AddSingleton<ICloseNotificationCommand, CloseNotifiactionCommand>();
+        services.AddSingleton<ICloseNotificationCommand, CloseNotificationCommand>();
 
         // View models
         services.AddSingleton<AppViewModel>();

@@ -6,7 +6,7 @@ namespace AlvoNor.Commands
 {
 
 	/// <summary>Close a notification</summary>
-	internal class CloseNotifiactionCommand : CommandBase, ICloseNotificationCommand
+	internal class CloseNotificationCommand : CommandBase, ICloseNotificationCommand
 	{
 
 		#region -- Private fields --------------------------------------------
@@ -20,7 +20,7 @@ namespace AlvoNor.Commands
 
 		/// <summary>Notification Close Command</summary>
 		/// <param name="notificationService">Notification service</param>
-		public CloseNotifiactionCommand(INotificationService notificationService)
+		public CloseNotificationCommand(INotificationService notificationService)
 		{
 			_notificationService = notificationService;
 		}
