@@ -45,7 +45,7 @@ internal interface IModalService
     /// <summary>
     /// ForceLockCase uses the same bit values as the other case enums.
     /// </summary>
-    ForceLockModalViewModel OpenForceLockModal(ForceLockCase logoutCase);
+    ForceLockModalViewModel OpenForceLockModal(ForceLockCase lockCase);
     LogoutModalViewModel OpenLogoutModal();
     SignInToCloudModalViewModel OpenSignInToCloudModal(UserDeviceModel userDevice);
     /// <summary>

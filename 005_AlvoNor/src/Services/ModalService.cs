@@ -129,11 +129,11 @@ namespace AlvoNor.Services
         /// The parameter takes ForceLockCase values and selects the lock messages, not the logout
         /// ones.
         /// </summary>
-        public ForceLockModalViewModel OpenForceLockModal(ForceLockCase logoutCase)
+        public ForceLockModalViewModel OpenForceLockModal(ForceLockCase lockCase)
         {
             var modal = CreateModal<ForceLockModalViewModel>();
 
-            switch (logoutCase)
+            switch (lockCase)
             {
                 case ForceLockCase.BackupProcess:
                     modal.Message = _localizationFactory.GetLockWhileBackingUpMessage();
