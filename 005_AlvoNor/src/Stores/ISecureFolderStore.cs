@@ -101,15 +101,15 @@ internal interface ISecureFolderStore : IDisposable
     bool CheckIfItemWithNameExists(string name,bool isFolder, Guid? parentFolder);
     Task CreateFolder(string name);
     Task RenameItem(SecureFolderItemViewModel item, string name);
-    Task<List<SecureFolderItem>> ReplaceFolder(ItemInfo url);
-    Task<List<SecureFolderItem>> ImportFolder(ItemInfo url);
+    Task<List<SecureFolderItem>> ReplaceFolder(ItemInfo itemInfo);
+    Task<List<SecureFolderItem>> ImportFolder(ItemInfo itemInfo);
     /// <summary>
     /// Items stream out as they finish, so callers can consume results before the whole batch
     /// completes.
     /// </summary>
     IAsyncEnumerable<SecureFolderItem> ImportFiles(string[] fileNames);
-    Task<SecureFolderItemViewModel> ReplaceFile(ItemInfo url);
-    Task<SecureFolderItemViewModel> ImportFile(ItemInfo url);
+    Task<SecureFolderItemViewModel> ReplaceFile(ItemInfo itemInfo);
+    Task<SecureFolderItemViewModel> ImportFile(ItemInfo itemInfo);
     /// <summary>
     /// Returns void, so callers get no completion or error signal from it.
     /// </summary>

@@ -764,21 +764,21 @@ internal class SecureFolderStore : ISecureFolderStore
         return consumption.Size + length <= consumption.Capacity;
     }
 
-    public async Task<SecureFolderItemViewModel> ImportFile(ItemInfo url)
+    public async Task<SecureFolderItemViewModel> ImportFile(ItemInfo itemInfo)
     {
-        if (CheckIfItemWithNameExists(url.Name, false, url.TargetFolderId))
+        if (CheckIfItemWithNameExists(itemInfo.Name, false, itemInfo.TargetFolderId))
         {
-            DuplicateFileImported?.Invoke(url);
+            DuplicateFileImported?.Invoke(itemInfo);
             throw new ItemAlreadyExistsException();
         }
-        return await ArchiveAndAdd(url);
+        return await ArchiveAndAdd(itemInfo);
     }
 
-    public async Task<SecureFolderItemViewModel> ReplaceFile(ItemInfo url)
+    public async Task<SecureFolderItemViewModel> ReplaceFile(ItemInfo itemInfo)
     {
-        var existing = Manifest.Items.FirstOrDefault(i => !i.IsFolder && i.RootFolderId == url.TargetFolderId &&
-                                                          string.Equals(i.Name, url.Name, StringComparison.OrdinalIgnoreCase));
-        var result = await ArchiveAndAdd(url);
+        var existing = Manifest.Items.FirstOrDefault(i => !i.IsFolder && i.RootFolderId == itemInfo.TargetFolderId &&
+                                                          string.Equals(i.Name, itemInfo.Name, StringComparison.OrdinalIgnoreCase));
+        var result = await ArchiveAndAdd(itemInfo);
         if (existing != null)
         {
             // The old copy goes only once the new one is stored.
@@ -788,14 +788,14 @@ internal class SecureFolderStore : ISecureFolderStore
         return result;
     }
 
-    private async Task<SecureFolderItemViewModel> ArchiveAndAdd(ItemInfo url)
+    private async Task<SecureFolderItemViewModel> ArchiveAndAdd(ItemInfo itemInfo)
     {
         var key = (await _phoneService.GetSecureFolderKey()).Data.GetKey();
-        var progress = new ItemProcessingProgressModel(url.Name, false, url.Path);
+        var progress = new ItemProcessingProgressModel(itemInfo.Name, false, itemInfo.Path);
         StartUpload(progress);
         try
         {
-            var item = await _secureFolderService.ArchiveFile(url, progress, key);
+            var item = await _secureFolderService.ArchiveFile(itemInfo, progress, key);
             Manifest.Items.Add(item);
             await SaveManifest(key);
             progress.SetProgressState(ProgressState.Completed);
@@ -877,38 +877,38 @@ internal class SecureFolderStore : ISecureFolderStore
         }
     }
 
-    public Task<List<SecureFolderItem>> ImportFolder(ItemInfo url)
+    public Task<List<SecureFolderItem>> ImportFolder(ItemInfo itemInfo)
     {
-        if (CheckIfItemWithNameExists(url.Name, true, url.TargetFolderId))
+        if (CheckIfItemWithNameExists(itemInfo.Name, true, itemInfo.TargetFolderId))
         {
-            DuplicateFolderImported?.Invoke(url);
+            DuplicateFolderImported?.Invoke(itemInfo);
             throw new ItemAlreadyExistsException();
         }
-        return ArchiveFolder(url);
+        return ArchiveFolder(itemInfo);
     }
 
-    public async Task<List<SecureFolderItem>> ReplaceFolder(ItemInfo url)
+    public async Task<List<SecureFolderItem>> ReplaceFolder(ItemInfo itemInfo)
     {
-        var existing = Manifest.Items.FirstOrDefault(i => i.IsFolder && i.RootFolderId == url.TargetFolderId &&
-                                                          string.Equals(i.Name, url.Name, StringComparison.OrdinalIgnoreCase));
+        var existing = Manifest.Items.FirstOrDefault(i => i.IsFolder && i.RootFolderId == itemInfo.TargetFolderId &&
+                                                          string.Equals(i.Name, itemInfo.Name, StringComparison.OrdinalIgnoreCase));
         if (existing != null)
         {
             var deletedFolders = new List<SecureFolderItem>();
             DeleteWithContents(existing, deletedFolders);
             AfterDelete(deletedFolders);
         }
-        return await ArchiveFolder(url);
+        return await ArchiveFolder(itemInfo);
     }
 
     /// <summary>
     /// Queues the whole tree, adds its folders, then archives the files under one progress entry.
     /// Returns every item added.
     /// </summary>
-    private async Task<List<SecureFolderItem>> ArchiveFolder(ItemInfo url)
+    private async Task<List<SecureFolderItem>> ArchiveFolder(ItemInfo itemInfo)
     {
         var key = (await _phoneService.GetSecureFolderKey()).Data.GetKey();
-        var (folders, files, length) = await _secureFolderService.GenerateUploadQueue(url, key, Guid.NewGuid(), url.TargetFolderId);
-        var progress = new ItemProcessingProgressModel(url.Name, true, url.Path, length);
+        var (folders, files, length) = await _secureFolderService.GenerateUploadQueue(itemInfo, key, Guid.NewGuid(), itemInfo.TargetFolderId);
+        var progress = new ItemProcessingProgressModel(itemInfo.Name, true, itemInfo.Path, length);
         StartUpload(progress);
 
         var added = _secureFolderService.ArchiveFolders(folders);
