@@ -89,7 +89,7 @@ internal interface ISecureFolderStore : IDisposable
     ObservableCollection<SecureFolderItemViewModel> GetItems(ColumnType orderColumn,
         bool asc);
     ObservableCollection<SecureFolderItemViewModel> GetItems(ColumnType orderColumn,
-        bool asc, Guid? CurrentFolderId);
+        bool asc, Guid? currentFolderId);
     /// <summary>
     /// Every parameter has a default, so a bare call is valid, and level starts at 0.
     /// </summary>
@@ -130,9 +130,9 @@ internal interface ISecureFolderStore : IDisposable
     /// Synchronous overload that takes an already fetched key response instead of awaiting one.
     /// </summary>
     bool MoveItems(Guid[] ids, Guid? targetFolderId,GetSecureFolderKeyResponse response );
-    bool MoveItem(SecureFolderItem id, Guid? targetFolderId);
+    bool MoveItem(SecureFolderItem item, Guid? targetFolderId);
     void OpenFile(Guid id);
-    Task DeleteItems(IEnumerable<EntityModel> itemIds);
+    Task DeleteItems(IEnumerable<EntityModel> items);
     void CancelAllTasks();
     void SetCurrentFolder(Guid? id, String name);
     void GoToRootFolder();
@@ -141,7 +141,7 @@ internal interface ISecureFolderStore : IDisposable
     Task DisableBackup();
     Task DisableBackupForce();
     string GetParentName(SecureFolderItemViewModel item);
-    IEnumerable<EntityModel> GetParents(EntityModel itemId);
+    IEnumerable<EntityModel> GetParents(EntityModel item);
     void CreateFolderAndMoveItems(Guid[] ids, string folderName);
     /// <summary>
     /// Returns a string rather than a bool, and parentFolderId defaults to null.

@@ -501,11 +501,11 @@ internal class SecureFolderStore : ISecureFolderStore
         return item.FolderId == null ? "" : GetSecureFolderItemById(item.FolderId.Value)?.Name ?? "";
     }
 
-    public IEnumerable<EntityModel> GetParents(EntityModel itemId)
+    public IEnumerable<EntityModel> GetParents(EntityModel item)
     {
         // From the root down to the item's own folder.
         var parents = new List<EntityModel>();
-        var parentId = GetSecureFolderItemById(itemId.Id)?.RootFolderId ?? itemId.FolderId;
+        var parentId = GetSecureFolderItemById(item.Id)?.RootFolderId ?? item.FolderId;
         while (parentId != null)
         {
             var parent = GetSecureFolderItemById(parentId.Value);
@@ -661,15 +661,15 @@ internal class SecureFolderStore : ISecureFolderStore
         }
     }
 
-    public bool MoveItem(SecureFolderItem id, Guid? targetFolderId)
+    public bool MoveItem(SecureFolderItem item, Guid? targetFolderId)
     {
-        var from = id.RootFolderId;
-        id.RootFolderId = targetFolderId;
-        ItemMoved?.Invoke(id.Id, targetFolderId, id.IsFolder);
-        if (id.IsFolder)
+        var from = item.RootFolderId;
+        item.RootFolderId = targetFolderId;
+        ItemMoved?.Invoke(item.Id, targetFolderId, item.IsFolder);
+        if (item.IsFolder)
         {
-            FoldersDeleted?.Invoke(new[] { new SecureFolderItem { Id = id.Id, Name = id.Name, IsFolder = true, RootFolderId = from } });
-            FoldersAdded?.Invoke(new[] { id });
+            FoldersDeleted?.Invoke(new[] { new SecureFolderItem { Id = item.Id, Name = item.Name, IsFolder = true, RootFolderId = from } });
+            FoldersAdded?.Invoke(new[] { item });
         }
         return true;
     }
@@ -717,9 +717,9 @@ internal class SecureFolderStore : ISecureFolderStore
         AfterDelete(deletedFolders);
     }
 
-    public Task DeleteItems(IEnumerable<EntityModel> itemIds)
+    public Task DeleteItems(IEnumerable<EntityModel> items)
     {
-        return DeleteItems(itemIds.Select(i => GetSecureFolderItemById(i.Id)).Where(i => i != null).ToList());
+        return DeleteItems(items.Select(i => GetSecureFolderItemById(i.Id)).Where(i => i != null).ToList());
     }
 
     private void DeleteWithContents(SecureFolderItem item, List<SecureFolderItem> deletedFolders)
