@@ -62,7 +62,7 @@ internal class SecureFolderViewModel : SecureFolderViewModelBase
     /// </summary>
     public bool IsEmptySecureFolder => Items.Count == 0 && CurrentFolderId == null;
 
-    private void OnItemMoved(Guid? id, Guid? targetFolderId, bool arg3)
+    private void OnItemMoved(Guid? id, Guid? targetFolderId, bool isFolder)
     {
         // A move into the open folder needs a full reload so the item appears in its sorted place.
         if (targetFolderId == CurrentFolderId)

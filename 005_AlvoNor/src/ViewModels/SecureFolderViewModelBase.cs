@@ -182,7 +182,7 @@ internal abstract class SecureFolderViewModelBase : ViewModelBase
     /// Both arguments are ignored; any file change only re-sorts the table. Sorting touches bound
     /// collections, so it runs on the UI thread.
     /// </summary>
-    private void OnFileChanged(long arg1, long arg2)
+    private void OnFileChanged(long oldSize, long newSize)
     {
         Application.Current.Dispatcher.Invoke(() =>
         {
@@ -315,11 +315,11 @@ internal abstract class SecureFolderViewModelBase : ViewModelBase
             UpdateItemsUI();
         });
     }
-    private void OnItemOpened(Guid? Id)
+    private void OnItemOpened(Guid? id)
     {
         // Replaces the whole list with the items of the opened folder and keeps the current sort
         // column and direction.
-        Items = _secureFolderStore.GetItems(OrderColumn, IsOrderedByAsc, Id);
+        Items = _secureFolderStore.GetItems(OrderColumn, IsOrderedByAsc, id);
         OnItemOpened();
     }
     protected virtual void OnItemOpened()
