@@ -43,11 +43,11 @@ internal class SafeDeviceListViewModel : ViewModelBase
         _appModel = appModel;
 
         // The service can report a refresh in progress; the flag then hides the list.
-        _userDeviceService.UpdatingUserDevicesStarted += OnUdatingUserDevicesStarted;
+        _userDeviceService.UpdatingUserDevicesStarted += OnUpdatingUserDevicesStarted;
         InitializeList();
     }
 
-    private void OnUdatingUserDevicesStarted(bool updating)
+    private void OnUpdatingUserDevicesStarted(bool updating)
     {
         UpdatingDeviceList = updating;
     }
