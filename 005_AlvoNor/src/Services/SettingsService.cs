@@ -30,7 +30,7 @@ namespace AlvoNor.Services
         }
         public UserSettings GetUserSettings()
         {
-            var userSettigns = new UserSettings
+            var userSettings = new UserSettings
             {
                 SecuritySettings = new SecuritySettings
                 {
@@ -39,7 +39,7 @@ namespace AlvoNor.Services
                     SaveChanges = Properties.Settings.Default.SaveChangesSilent
                 }
             };
-            return userSettigns;
+            return userSettings;
         }
         public void SetUserSettings(UserSettings userSettings)
         {
