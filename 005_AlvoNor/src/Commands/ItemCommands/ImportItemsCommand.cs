@@ -45,17 +45,17 @@ namespace AlvoNor.Commands.ItemCommands
                 // call.
                 if (dropItemsEventArgs.ItemPaths.Length == 1)
                 {
-                    FileInfo x = new FileInfo(dropItemsEventArgs.ItemPaths[0]);
+                    FileInfo fileInfo = new FileInfo(dropItemsEventArgs.ItemPaths[0]);
                     ItemInfo itemInfo = new ItemInfo()
                     {
-                        Name = x.Name,
-                        Path = x.FullName,
+                        Name = fileInfo.Name,
+                        Path = fileInfo.FullName,
                         TargetFolderId = dropItemsEventArgs.TargetFolderId
                     };
 
                     // FileInfo on a directory path still reports the directory's attributes, so a
                     // dropped folder or a link to one is routed to the folder import.
-                    if (x.Attributes.HasFlag(FileAttributes.Directory) || x.Attributes.HasFlag(FileAttributes.ReparsePoint))
+                    if (fileInfo.Attributes.HasFlag(FileAttributes.Directory) || fileInfo.Attributes.HasFlag(FileAttributes.ReparsePoint))
                     {
                         itemInfo.IsFolder = true;
                     }
