@@ -32,7 +32,7 @@ namespace AlvoNor.Stores
         readonly Dictionary<FileSystemWatcher, CancellationTokenSource> _fileChangedTaskCancelationTokens = new Dictionary<FileSystemWatcher, CancellationTokenSource>();
         readonly Dictionary<FileSystemWatcher, Task> _fileChangedTasks = new Dictionary<FileSystemWatcher, Task>();
 
-        static object obj = new object();
+        static object _lock = new object();
 
         public event Func<string, string, bool, Task> FileChanged;
         public event Action<string> FileMoved;
@@ -114,7 +114,7 @@ namespace AlvoNor.Stores
 
         public void StopWatchingFile(string path)
         {
-            lock (obj)
+            lock (_lock)
             {
                 var drives = DriveInfo.GetDrives();
 
@@ -190,7 +190,7 @@ namespace AlvoNor.Stores
 
         void OnRenamed(object sender, RenamedEventArgs e)
         {
-            lock (obj)
+            lock (_lock)
             {
                 FileSystemWatcher watcher = sender as FileSystemWatcher;
                 watcher.Renamed -= OnRenamed;
@@ -210,7 +210,7 @@ namespace AlvoNor.Stores
             FileSystemWatcher watcher;
             Process fp;
 
-            lock (obj)
+            lock (_lock)
             {
                 // Gives the app a second to release the file before the watcher is torn down.
                 Thread.Sleep(1000);
@@ -241,14 +241,14 @@ namespace AlvoNor.Stores
                     _processes.Remove(watcher);
                     _notificationService.Info(_localizationFactory.GetFileClosedInfoMessage(info.Name));
 
-                    lock (obj)
+                    lock (_lock)
                     {
                         // Waits for any in-flight save to finish before deleting the file, so the
                         // last edit is saved from the working copy first.
                         Task.Run(async () =>
                         {
                             Task fileChangedTask;
-                            lock (obj)
+                            lock (_lock)
                             {
                                 _fileChangedTasks.TryGetValue(watcher, out fileChangedTask);
                             }
@@ -257,7 +257,7 @@ namespace AlvoNor.Stores
                                 await fileChangedTask;
                             }
 
-                            lock (obj)
+                            lock (_lock)
                             {
                                 _fileChangedTaskCancelationTokens.Remove(watcher);
                                 _fileChangedTasks.Remove(watcher);
@@ -288,7 +288,7 @@ namespace AlvoNor.Stores
 
             // Change events arrive on several pool threads, so the shared dictionaries are only
             // touched under the lock.
-            lock (obj)
+            lock (_lock)
             {
                 // A change event can arrive after the process exited; such a watcher is just disposed.
                 if (!_processes.TryGetValue(watcher, out fp))
@@ -305,7 +305,7 @@ namespace AlvoNor.Stores
                 try
                 {
                     CancellationTokenSource cancelationTokenSource;
-                    lock (obj)
+                    lock (_lock)
                     {
                         // A save already running for this file is abandoned in favour of this newer
                         // change, so rapid writes end in one notification.
@@ -326,7 +326,7 @@ namespace AlvoNor.Stores
 
                     // Set rather than added: a change on another thread may have stored its own
                     // save for this watcher meanwhile.
-                    lock (obj)
+                    lock (_lock)
                     {
                         _fileChangedTaskCancelationTokens[watcher] = cancelationTokenSource;
                         _fileChangedTasks[watcher] = task;
@@ -335,7 +335,7 @@ namespace AlvoNor.Stores
                     // running.
                     await task.WaitAsync(cancelationTokenSource.Token);
 
-                    lock (obj)
+                    lock (_lock)
                     {
                         _fileChangedTasks.Remove(watcher);
                         _fileChangedTaskCancelationTokens.Remove(watcher);
