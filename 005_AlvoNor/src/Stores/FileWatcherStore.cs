@@ -208,15 +208,15 @@ namespace AlvoNor.Stores
         void OnExit(object sender, EventArgs e)
         {
             FileSystemWatcher watcher;
-            Process fp;
+            Process process;
 
             lock (_lock)
             {
                 // Gives the app a second to release the file before the watcher is torn down.
                 Thread.Sleep(1000);
-                fp = (Process)sender;
+                process = (Process)sender;
                 // StopAll may have cleared the app while this handler waited; nothing is left to do.
-                watcher = _processes.FirstOrDefault(kp => kp.Value == fp).Key;
+                watcher = _processes.FirstOrDefault(kp => kp.Value == process).Key;
                 if (watcher == null)
                 {
                     return;
@@ -225,8 +225,8 @@ namespace AlvoNor.Stores
                 watcher.Dispose();
                 try
                 {
-                    fp.Exited -= OnExit;
-                    fp.Dispose();
+                    process.Exited -= OnExit;
+                    process.Dispose();
 
                 }
                 catch (Exception ex)
@@ -236,8 +236,8 @@ namespace AlvoNor.Stores
 
                 finally
                 {
-                    FileInfo info = new FileInfo(fp.StartInfo.FileName);
-                    _fileWatchers.Remove(fp.StartInfo.FileName);
+                    FileInfo info = new FileInfo(process.StartInfo.FileName);
+                    _fileWatchers.Remove(process.StartInfo.FileName);
                     _processes.Remove(watcher);
                     _notificationService.Info(_localizationFactory.GetFileClosedInfoMessage(info.Name));
 
@@ -284,14 +284,14 @@ namespace AlvoNor.Stores
         async void OnChanged(object source, FileSystemEventArgs e)
         {
             var watcher = source as FileSystemWatcher;
-            Process fp;
+            Process process;
 
             // Change events arrive on several pool threads, so the shared dictionaries are only
             // touched under the lock.
             lock (_lock)
             {
                 // A change event can arrive after the process exited; such a watcher is just disposed.
-                if (!_processes.TryGetValue(watcher, out fp))
+                if (!_processes.TryGetValue(watcher, out process))
                 {
                     watcher.Changed -= OnChanged;
                     watcher.Dispose();
@@ -322,7 +322,7 @@ namespace AlvoNor.Stores
                         }
                     }
 
-                    var task = FileChanged.Invoke(e.FullPath, fp.StartInfo.Arguments, Settings.Default.SaveChangesSilent);
+                    var task = FileChanged.Invoke(e.FullPath, process.StartInfo.Arguments, Settings.Default.SaveChangesSilent);
 
                     // Set rather than added: a change on another thread may have stored its own
                     // save for this watcher meanwhile.
