@@ -64,11 +64,11 @@ namespace AlvoNor.Views
             Settings.Default.Save();
 
             var notificationService = App.AppHost!.Services.GetRequiredService<INotificationService>();
-            var secureFolderService = App.AppHost!.Services.GetService<ISecureFolderStore>()!;
+            var secureFolderStore = App.AppHost!.Services.GetService<ISecureFolderStore>()!;
             var localizationFactory = App.AppHost!.Services.GetRequiredService<ILocalizationFactory>();
 
             // Runs after Save so the backup copies the values just stored.
-            secureFolderService.UpdateSettingsInBackup();
+            secureFolderStore.UpdateSettingsInBackup();
 
             // Only the notice from this view's previous toggle is removed, so repeated clicks
             // leave one success message showing.
