@@ -13,9 +13,9 @@ namespace AlvoNor.Services
         /// </summary>
         public async Task<bool> EnqueueBleRequest(BleRequest request)
         {
-            var getInfoResult = await GattServer.CheckSupportAsync();
+            var supportResult = await GattServer.CheckSupportAsync();
 
-            if (getInfoResult.Success == false)
+            if (supportResult.Success == false)
                 return false;
 
             await GattServer.EnqueueRequestAsync(request);
