@@ -18,8 +18,7 @@ namespace AlvoNor.Providers
 
         public bool GetBackupStatus()
         {
-            var result = _cloudStoragePluginProvider.GetInitializedPlugin() != null;
-            return result;
+            return _cloudStoragePluginProvider.GetInitializedPlugin() != null;
         }
     }
 }

@@ -32,8 +32,7 @@ namespace AlvoNor.Services
         {
             try
             {
-                var response = await base.GetSecureFolderKey(withAccessRequest);
-                return response;
+                return await base.GetSecureFolderKey(withAccessRequest);
             }
             catch (HttpRequestException ex)
             {
@@ -58,8 +57,7 @@ namespace AlvoNor.Services
         {
             try
             {
-                var response = await base.GetSecureFolderKey(request, withAccessRequest);
-                return response;
+                return await base.GetSecureFolderKey(request, withAccessRequest);
             }
             catch (HttpRequestException ex)
             {

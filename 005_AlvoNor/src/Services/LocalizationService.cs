@@ -7,9 +7,7 @@ namespace AlvoNor.Services
         private string _language;
         public string GetTranslation(string key)
         {
-            var translation = Properties.Resources.ResourceManager.GetString(key);
-
-            return translation;
+            return Properties.Resources.ResourceManager.GetString(key);
         }
         /// <summary>
         /// The stored language is not used by GetTranslation, which always looks up through the
