@@ -136,7 +136,7 @@ namespace AlvoNor.Bluetooth
                 0,
                 Convert.ToUInt16(PresentationFormats.Units.Unitless),
                 Convert.ToByte(PresentationFormats.NamespaceId.BluetoothSigAssignedNumber),
-                (ushort)6);
+                6);
 
             // Same description parts as the text format, but typed as a boolean for the processed
             // characteristic.
@@ -145,7 +145,7 @@ namespace AlvoNor.Bluetooth
                 0,
                 Convert.ToUInt16(PresentationFormats.Units.Unitless),
                 Convert.ToByte(PresentationFormats.NamespaceId.BluetoothSigAssignedNumber),
-                (ushort)6);
+                6);
 
             GattLocalCharacteristicParameters deviceParams = new()
             {
