@@ -230,7 +230,7 @@ internal class AppViewModel : ViewModelBase
 
     private void OnOpenBackgroundProcess(object? obj)
     {
-        var wd = new BackgroundProcessesWindow();
-        wd.Show();
+        var window = new BackgroundProcessesWindow();
+        window.Show();
     }
 }
