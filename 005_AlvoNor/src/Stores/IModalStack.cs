@@ -14,7 +14,7 @@ internal interface IModalStack
     /// Removes the given number of modals in one call, while CurrentModalChanged signals the new
     /// top.
     /// </summary>
-    void Pop(int number);
+    void Pop(int count);
 
     ModalViewModelBase CurrentModal { get; }
 }
