@@ -75,11 +75,11 @@ namespace AlvoNor.Views
                 // Stops any earlier poll first so that two polls never answer for different
                 // sessions.
                 CancelPoll();
-                var checkIfPaired = await _viewModel.CheckIfPairedWithInstaller();
+                var pairedWithInstaller = await _viewModel.CheckIfPairedWithInstaller();
                 // The session is created after the installer check, and the QR code always shows
                 // the link for this newest session.
                 pairingSession = _viewModel.InitPairing();
-                if (!checkIfPaired)
+                if (!pairedWithInstaller)
                 {
                     // Polling runs only when the installer check reports the app is not already
                     // paired.
