@@ -22,9 +22,7 @@ namespace BrariZo.Factories
 
         public string GetMoveItems()
         {
-            var title = _localizationService.GetTranslation("Modal.Title.MoveItems");
-            
-            return title;
+            return _localizationService.GetTranslation("Modal.Title.MoveItems");
         }
 
         /// <summary>
@@ -43,16 +41,12 @@ namespace BrariZo.Factories
 
         private string GetMoveFolder()
         {
-            var title = _localizationService.GetTranslation("Modal.Title.MoveFolder");
-
-            return title;
+            return _localizationService.GetTranslation("Modal.Title.MoveFolder");
         }
 
         private string GetMoveFile()
         {
-            var title = _localizationService.GetTranslation("Modal.Title.MoveFile");
-
-            return title;
+            return _localizationService.GetTranslation("Modal.Title.MoveFile");
         }
 
         /// <summary>
@@ -71,9 +65,7 @@ namespace BrariZo.Factories
 
         public string GetFileAlreadyExists()
         {
-            string message = _localizationService.GetTranslation("Message.Error.FileAlreadyExists");
-
-            return message;
+            return _localizationService.GetTranslation("Message.Error.FileAlreadyExists");
         }
 
         public string GetFileNameLimitMessage()
@@ -98,9 +90,7 @@ namespace BrariZo.Factories
 
         public string GetDuplicateFolderMessage()
         {
-            string message = _localizationService.GetTranslation("Message.Error.FolderAlreadyExists");
-
-            return message;
+            return _localizationService.GetTranslation("Message.Error.FolderAlreadyExists");
         }
 
         public string GetClosingAppWhileBackingUpMessage()
@@ -237,9 +227,7 @@ namespace BrariZo.Factories
 
         public string GetUploadingItems()
         {
-            var title = _localizationService.GetTranslation("Message.UploadingItemsTitle");
-
-            return title;
+            return _localizationService.GetTranslation("Message.UploadingItemsTitle");
         }
 
         /// <summary>

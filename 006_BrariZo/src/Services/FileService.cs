@@ -48,9 +48,7 @@ namespace BrariZo.Services
 
         public string GetStorePath()
         {
-
-            string storePath = Path.Combine(GetAppDataPath(), "store");
-            return storePath;
+            return Path.Combine(GetAppDataPath(), "store");
         }
 
         public string GetArchivedItemUrl(SecureFolderItem item)
