@@ -73,7 +73,7 @@ internal class SecureFolderViewModel : SecureFolderViewModelBase
 
         // A move elsewhere just drops the item from the visible list; an id of null matches
         // nothing.
-        var item = Items.FirstOrDefault(item => id is not null && item.Id == (Guid)id);
+        var item = Items.FirstOrDefault(item => id is not null && item.Id == id);
         if (item != null)
         {
             this.Items.Remove(item);
