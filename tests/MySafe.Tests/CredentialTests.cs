@@ -1,5 +1,4 @@
 using System.Security.Cryptography;
-using System.Text;
 using BrariZo.Crypto;
 using BrariZo.Models;
 using BrariZo.Services;
@@ -20,9 +19,21 @@ public class CredentialTests : IDisposable
     private readonly string _key = "CredentialTests/" + Guid.NewGuid();
     private static string VaultPath => Path.Combine(Constants.INSTALLER_LOCAL_APP_DATA_PATH, "svlt.peldazo");
 
-    public void Dispose()
+    public void Dispose() => RemoveInstallerVault();
+
+    /// <summary>The installer's vault with these clients, under a new key in PELDAZO/KeyVault.</summary>
+    internal static void WriteInstallerVault(params PairingClient[] clients)
     {
-        _credentials.RemoveCredential("PELDAZO/KeyVault");
+        var vaultKey = RandomNumberGenerator.GetBytes(32);
+        new CredentialService().SetCompressedCredential("PELDAZO/KeyVault", Convert.ToBase64String(vaultKey));
+        Directory.CreateDirectory(Constants.INSTALLER_LOCAL_APP_DATA_PATH);
+        using var aes = new AesGcm(vaultKey, 16);
+        File.WriteAllBytes(VaultPath, KeyShare.Encrypt(aes, System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(clients)));
+    }
+
+    internal static void RemoveInstallerVault()
+    {
+        new CredentialService().RemoveCredential("PELDAZO/KeyVault");
         File.Delete(VaultPath);
     }
 
@@ -107,12 +118,7 @@ public class CredentialTests : IDisposable
                 Client = { Ecdsa = { Public = X963(client.Q), Private = Convert.ToBase64String(blob) } }
             }
         };
-        var vaultKey = RandomNumberGenerator.GetBytes(32);
-        _credentials.SetCompressedCredential("PELDAZO/KeyVault", Convert.ToBase64String(vaultKey));
-        Directory.CreateDirectory(Constants.INSTALLER_LOCAL_APP_DATA_PATH);
-        using (var aes = new AesGcm(vaultKey, 16))
-            File.WriteAllBytes(VaultPath, KeyShare.Encrypt(aes, Encoding.UTF8.GetBytes(
-                System.Text.Json.JsonSerializer.Serialize(new[] { new PairingClient { Id = "other", Type = "other" }, mySafe }))));
+        WriteInstallerVault(new PairingClient { Id = "other", Type = "other" }, mySafe);
 
         var external = new ExternalPairingService(new CredentialService());
         Assert.Equal(mySafe.Id, external.GetRequiredClientOrDefault()?.Id);

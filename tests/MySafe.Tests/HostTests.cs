@@ -1,4 +1,3 @@
-using BrariZo.Crypto;
 using BrariZo.Models;
 using BrariZo.Services;
 using System.Buffers.Binary;
@@ -6,11 +5,9 @@ using System.Diagnostics;
 using System.IO.Pipes;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using Xunit;
-using Constants = BrariZo.Utils.Constants;
 
 namespace MySafe.Tests;
 
@@ -21,7 +18,7 @@ namespace MySafe.Tests;
 [Collection("Credentials")]
 public class HostTests
 {
-    private static byte[] Frame(string json)
+    internal static byte[] Frame(string json)
     {
         var body = Encoding.UTF8.GetBytes(json);
         var frame = new byte[4 + body.Length];
@@ -50,16 +47,8 @@ public class HostTests
     [Fact]
     public async Task ProcessExtensionMessage_RelaysToAgentAndPhone_AndPhoneMessagesToBrowser()
     {
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
-        var vaultKey = RandomNumberGenerator.GetBytes(32);
-        var vault = Path.Combine(Constants.INSTALLER_LOCAL_APP_DATA_PATH, "svlt.peldazo");
-        new CredentialService().SetCompressedCredential("PELDAZO/KeyVault", Convert.ToBase64String(vaultKey));
-        using (var aes = new AesGcm(vaultKey, 16))
-            File.WriteAllBytes(vault, KeyShare.Encrypt(aes, JsonSerializer.SerializeToUtf8Bytes(new[]
-                { new PairingClient { Type = "mySafe", LocalNetworkConfig = new() { Address = "127.0.0.1", Port = port } } })));
+        int port = SocketServerTests.FreePort();
+        CredentialTests.WriteInstallerVault(new PairingClient { Type = "mySafe", LocalNetworkConfig = new() { Address = "127.0.0.1", Port = port } });
         using var fromHost = new AnonymousPipeServerStream(PipeDirection.In);
         var browser = new BrowserStreamService(Stream.Null, new AnonymousPipeClientStream(PipeDirection.Out, fromHost.ClientSafePipeHandle));
         var localServer = new SocketServer();
@@ -92,8 +81,7 @@ public class HostTests
         finally
         {
             await localServer.StopAsync();
-            new CredentialService().RemoveCredential("PELDAZO/KeyVault");
-            File.Delete(vault);
+            CredentialTests.RemoveInstallerVault();
         }
     }
 

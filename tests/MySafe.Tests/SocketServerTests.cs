@@ -104,7 +104,7 @@ public class SocketServerTests : IDisposable
         return tcs.Task;
     }
 
-    private static int FreePort()
+    internal static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -119,10 +119,7 @@ public class SocketServerTests : IDisposable
 
         public async Task Send(object message)
         {
-            var body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message));
-            var header = new byte[4];
-            BinaryPrimitives.WriteInt32LittleEndian(header, body.Length);
-            await Stream.WriteAsync(header.Concat(body).ToArray());
+            await Stream.WriteAsync(HostTests.Frame(JsonConvert.SerializeObject(message)));
         }
 
         public async Task<string> Receive()
