@@ -33,6 +33,10 @@ var users = new ConcurrentDictionary<Guid, UserState>();
 var pairings = new ConcurrentDictionary<string, TaskCompletionSource<PairingResponse>>();
 var messages = new ConcurrentDictionary<string, PendingMessage>();
 
+// The one reply slot per nonce, made by whichever of the desktop and the phone comes first.
+TaskCompletionSource<PairingResponse> PairingSlot(string nonce) =>
+    pairings.GetOrAdd(nonce, _ => new TaskCompletionSource<PairingResponse>(TaskCreationOptions.RunContinuationsAsynchronously));
+
 UserState? UserOf(HttpContext context)
 {
     string token = context.Request.Headers.Authorization.ToString().Trim();
@@ -45,7 +49,7 @@ app.MapGet("/api/pairing", async (HttpContext context) =>
     string nonce = context.Request.Headers["X-Pairing-Token"].ToString();
     if (nonce.Length == 0)
         return Results.BadRequest();
-    var reply = pairings.GetOrAdd(nonce, _ => new TaskCompletionSource<PairingResponse>(TaskCreationOptions.RunContinuationsAsynchronously));
+    var reply = PairingSlot(nonce);
     try
     {
         var response = await reply.Task.WaitAsync(pairingWait, context.RequestAborted);
@@ -67,7 +71,7 @@ app.MapPost("/api/pairing/{nonce}", (string nonce, PairingResponse body, HttpCon
     var user = UserOf(context) ?? users.GetOrAdd(Guid.NewGuid(), id => new UserState(id));
     if (tokens.GetOrAdd(token, user.Id) != user.Id)
         return Results.Conflict();
-    var reply = pairings.GetOrAdd(nonce, _ => new TaskCompletionSource<PairingResponse>(TaskCreationOptions.RunContinuationsAsynchronously));
+    var reply = PairingSlot(nonce);
     if (!reply.TrySetResult(new PairingResponse(body.PairingPayload, token)))
         return Results.Conflict();
     return Results.Json(new { AuthenticationToken = token, UserId = user.Id });
