@@ -524,8 +524,13 @@ internal class SecureFolderStore : ISecureFolderStore
 
     public bool CheckIfItemWithNameExists(string name, bool isFolder, Guid? parentFolder)
     {
-        return Manifest.Items.Any(i => i.IsFolder == isFolder && i.RootFolderId == parentFolder &&
-                                       string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase));
+        return FindItemByName(name, isFolder, parentFolder) != null;
+    }
+
+    private SecureFolderItem? FindItemByName(string name, bool isFolder, Guid? parentFolder)
+    {
+        return Manifest.Items.FirstOrDefault(i => i.IsFolder == isFolder && i.RootFolderId == parentFolder &&
+                                                  string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase));
     }
 
     public string CheckFolderName(string name, Guid? parentFolderId = null)
@@ -776,8 +781,7 @@ internal class SecureFolderStore : ISecureFolderStore
 
     public async Task<SecureFolderItemViewModel> ReplaceFile(ItemInfo itemInfo)
     {
-        var existing = Manifest.Items.FirstOrDefault(i => !i.IsFolder && i.RootFolderId == itemInfo.TargetFolderId &&
-                                                          string.Equals(i.Name, itemInfo.Name, StringComparison.OrdinalIgnoreCase));
+        var existing = FindItemByName(itemInfo.Name, false, itemInfo.TargetFolderId);
         var result = await ArchiveAndAdd(itemInfo);
         if (existing != null)
         {
@@ -889,8 +893,7 @@ internal class SecureFolderStore : ISecureFolderStore
 
     public async Task<List<SecureFolderItem>> ReplaceFolder(ItemInfo itemInfo)
     {
-        var existing = Manifest.Items.FirstOrDefault(i => i.IsFolder && i.RootFolderId == itemInfo.TargetFolderId &&
-                                                          string.Equals(i.Name, itemInfo.Name, StringComparison.OrdinalIgnoreCase));
+        var existing = FindItemByName(itemInfo.Name, true, itemInfo.TargetFolderId);
         if (existing != null)
         {
             var deletedFolders = new List<SecureFolderItem>();
