@@ -620,11 +620,7 @@ internal class SecureFolderStore : ISecureFolderStore
             return false;
         }
 
-        var items = ids.Select(GetSecureFolderItemById).ToList();
-        foreach (var item in items)
-        {
-            MoveItem(item, targetFolderId);
-        }
+        var items = MoveAll(ids, targetFolderId);
         await SaveManifest();
         NotifyMoved(items, targetFolderId);
         return true;
@@ -635,14 +631,20 @@ internal class SecureFolderStore : ISecureFolderStore
         if (!CanMoveItems(ids, targetFolderId))
             return false;
 
+        var items = MoveAll(ids, targetFolderId);
+        _ = SaveManifest(response.Data.GetKey());
+        NotifyMoved(items, targetFolderId);
+        return true;
+    }
+
+    private List<SecureFolderItem> MoveAll(Guid[] ids, Guid? targetFolderId)
+    {
         var items = ids.Select(GetSecureFolderItemById).ToList();
         foreach (var item in items)
         {
             MoveItem(item, targetFolderId);
         }
-        _ = SaveManifest(response.Data.GetKey());
-        NotifyMoved(items, targetFolderId);
-        return true;
+        return items;
     }
 
     private void NotifyMoved(List<SecureFolderItem> items, Guid? targetFolderId)
