@@ -670,12 +670,10 @@ internal class SecureFolderStore : ISecureFolderStore
 
     public bool MoveItem(SecureFolderItem item, Guid? targetFolderId)
     {
-        var from = item.RootFolderId;
         item.RootFolderId = targetFolderId;
         ItemMoved?.Invoke(item.Id, targetFolderId, item.IsFolder);
         if (item.IsFolder)
         {
-            FoldersDeleted?.Invoke(new[] { new SecureFolderItem { Id = item.Id, Name = item.Name, IsFolder = true, RootFolderId = from } });
             FoldersAdded?.Invoke(new[] { item });
         }
         return true;
