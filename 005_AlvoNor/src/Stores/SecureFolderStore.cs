@@ -151,11 +151,7 @@ internal class SecureFolderStore : ISecureFolderStore
         else if (brokenFiles.Count > 0)
             Application.Current.Dispatcher.Invoke(() => _modalService.OpenTamperedFilesModal(brokenFiles));
 
-        await InitUsedCloudStorages();
-        if (_backupService.GetBackupStatus())
-        {
-            await SyncWithCloud(key);
-        }
+        await SyncWithCloud(key);
         SecureFolderUnlockingFinished?.Invoke();
     }
 
@@ -345,7 +341,7 @@ internal class SecureFolderStore : ISecureFolderStore
         Manifest.RemoteId = null;
         Settings.Default.CloudStorage = null;
         Settings.Default.Save();
-        await SaveManifest((await _phoneService.GetSecureFolderKey()).Data.GetKey());
+        await SaveManifest();
     }
 
     public async Task UpdateSettingsInBackup()
