@@ -28,7 +28,7 @@ namespace AlvoNor.Commands
 		#region -- Public methods --------------------------------------------
 
 		/// <summary>Run the force lock command.</summary>
-		/// <param name="parameter">Empty parameter.</param>
+		/// <param name="parameter">True when inactivity timed the lock out, for the locked screen; else empty.</param>
 		public override void Execute(object parameter)
 		{
 			// Watchers and pending folder tasks are stopped before the manifest is locked, so no
@@ -36,7 +36,7 @@ namespace AlvoNor.Commands
 			_fileWatcherStore.StopAll();
 			_secureFolderStore.CancelAllTasks();
 
-			_secureFolderStore.LockManifest(false);
+			_secureFolderStore.LockManifest(parameter is true);
 			_modalStack.CloseAllModals();
 		}
 

@@ -233,13 +233,10 @@ internal class UnlockedStateViewModel : ViewModelBase
         if (LockTimeLeft > 0)
             return;
 
-        // As ForceLockCommand, but the lock is marked as timed out for the locked screen.
         _activityWatcher.StopTimer();
         IsLockTimerOpen = false;
-        _fileWatcherStore.StopAll();
-        _secureFolderStore.CancelAllTasks();
-        _secureFolderStore.LockManifest(true);
-        _modalStack.CloseAllModals();
+        // The lock is marked as timed out for the locked screen.
+        _forceLockCommand.Execute(true);
     }
 
     private void OnCurrentViewModelChanged() => OnPropertyChanged(nameof(CurrentViewModel));
