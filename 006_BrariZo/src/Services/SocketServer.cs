@@ -180,7 +180,7 @@ public class SocketServer : ILocalServer
             {
                 client = await listener.AcceptTcpClientAsync(token);
             }
-            catch (Exception ex) when (ex is OperationCanceledException or SocketException or ObjectDisposedException)
+            catch (Exception ex) when (ex is OperationCanceledException or SocketException or ObjectDisposedException or InvalidOperationException)
             {
                 break;
             }
